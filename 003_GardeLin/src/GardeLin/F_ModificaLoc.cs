@@ -1,4 +1,3 @@
-using DevExpress.LookAndFeel;
 using DevExpress.XtraEditors.Controls;
 using System;
 using System.Collections.Generic;

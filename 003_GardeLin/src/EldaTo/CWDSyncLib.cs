@@ -10,7 +10,7 @@ using System.Windows.Forms;
 
 namespace EldaTo
 {
-    public class CWDSyncLibOld
+    public class CWDSyncLib
     {
         bool fl_server = false;
         WebDavClient client = null;
@@ -23,7 +23,7 @@ namespace EldaTo
         bool warning_files = false;
         int g_id = 0;
         string pref = "";
-        public CWDSyncLibOld()
+        public CWDSyncLib()
         {
             string culture = System.Globalization.CultureInfo.CurrentUICulture.ToString();
             // When the UI culture name is not exactly "it", the thread is set to the culture of

@@ -1,14 +1,12 @@
-using DevExpress.Data.PLinq.Helpers;
 using System.Windows.Forms;
 using WebDav;
-using DevExpress.Data.Filtering.Exceptions;
 
 namespace EldaTo
 {
     /// <summary>
     /// Holds the connection type only; the credentials and server fields keep their empty defaults.
     /// </summary>
-    public class ServerWDFOld
+    public class ServerWDF
     {
         private WebDavClient client;
         private string g_tipo = "WD";
@@ -19,7 +17,7 @@ namespace EldaTo
         /// <summary>
         /// The given type replaces the default "WD".
         /// </summary>
-        public ServerWDFOld(string g_tipo) 
+        public ServerWDF(string g_tipo) 
         {
             this.g_tipo = g_tipo;
         }
