@@ -1256,7 +1256,7 @@ namespace GardeLin
         {
             if (num == 0)
             {
-                if (File.Exists(g_database))
+                if (File.Exists(g_appdata + g_database))
                 {
                     try
                     {
@@ -1266,10 +1266,10 @@ namespace GardeLin
                     {
                     }
 
-                    File.Delete(g_database);
+                    File.Delete(g_appdata + g_database);
                 }
 
-                SQLiteConnection.CreateFile(g_database);
+                SQLiteConnection.CreateFile(g_appdata + g_database);
                 sq.Open();
             }
 
@@ -1646,9 +1646,9 @@ namespace GardeLin
         /// </summary>
         private void BackupDB(string nf)
         {
-            if (!File.Exists(nf))
+            if (!File.Exists(g_appdata + nf))
                 return;
-            FileInfo f = new FileInfo(nf);
+            FileInfo f = new FileInfo(g_appdata + nf);
             string fn = Path.GetFileNameWithoutExtension(nf) + "_1.db3";
             bool sogl = false;
             if (!File.Exists(g_appdata + @"\" + fn))
