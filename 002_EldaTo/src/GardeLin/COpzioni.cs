@@ -196,6 +196,12 @@ namespace GardeLin
                                 break;
                             }
 
+                        case 102:
+                            {
+                                g_warndel = Convert.ToBoolean(s);
+                                break;
+                            }
+
                         case 1000:
                             {
                                 g_verdb = Convert.ToInt32(s);
@@ -533,7 +539,7 @@ namespace GardeLin
         {
             AggiornaPar(100, g_disk, "");
             AggiornaPar(101, g_startup.ToString(), "Startup");
-            AggiornaPar(102, g_startup.ToString(), "Delete Warning");
+            AggiornaPar(102, g_warndel.ToString(), "Delete Warning");
             AggiornaPar(1000, g_verdb.ToString(), "DB Version");
             for (int i = 0; i < t_cartelle.Rows.Count; i++)
             {
@@ -1511,7 +1517,7 @@ namespace GardeLin
             try
             {
                 ControllaDimensione(g_appdata + "gardelin.log");
-                var sw = new StreamWriter(g_appdata + "Gardelin.log", true);
+                var sw = new StreamWriter(g_appdata + "gardelin.log", true);
                 sw.WriteLine(DateTime.Now.ToString("dd/MM/yy HH:mm:ss") + ";" + gravita.ToString() + ";" + origine + ";" + testo);
                 sw.Close();
             }
@@ -1525,7 +1531,7 @@ namespace GardeLin
             try
             {
                 ControllaDimensione(g_appdata + "gardelin.log");
-                var sw = new StreamWriter(g_appdata + "Gardelin.log", true);
+                var sw = new StreamWriter(g_appdata + "gardelin.log", true);
                 sw.WriteLine(DateTime.Now.ToString("dd/MM/yy HH:mm:ss") + ";" + gravita.ToString() + ";" + origine + ";" + testo + ";" + nome2 + ";" + dim + ";" + vel);
                 sw.Close();
             }
@@ -1541,7 +1547,7 @@ namespace GardeLin
         {
             try
             {
-                var sw = new StreamWriter(g_appdata + "Gardelin.log", true);
+                var sw = new StreamWriter(g_appdata + "gardelin.log", true);
                 sw.WriteLine(DateTime.Now.ToString("dd/MM/yy HH:mm:ss") + ";" + idcart.ToString() + ";" + cod + ";" + origine + ";" + testo + ";" + dati);
                 sw.Close();
                 AggiungiEvento(idcart, 0, cod, origine + " " + testo, dati);
