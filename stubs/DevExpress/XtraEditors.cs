@@ -138,6 +138,18 @@ namespace DevExpress.XtraEditors
         }
     }
 
+    public class CheckEdit : CheckBox
+    {
+        public CheckEdit()
+        {
+            Properties = new RepositoryItemCheckEdit();
+            Properties.Owner = this;
+        }
+
+        public RepositoryItemCheckEdit Properties { get; private set; }
+        public object MenuManager { get; set; }
+    }
+
     public class SimpleButton : Button
     {
         public SimpleButton()
@@ -244,6 +256,7 @@ namespace DevExpress.XtraEditors.Repository
     /// <summary>The settings of an editor; those that change how it works are applied to it.</summary>
     public class RepositoryItem : ISupportInitialize
     {
+        public string Name { get; set; }
         void ISupportInitialize.BeginInit() { }
         void ISupportInitialize.EndInit() { }
     }
@@ -251,13 +264,15 @@ namespace DevExpress.XtraEditors.Repository
     public class RepositoryItemTextEdit : RepositoryItem
     {
         internal TextEdit Owner;
+        char passwordChar;
         public RepositoryItemTextEdit()
         {
             DisplayFormat = new FormatInfo();
             EditFormat = new FormatInfo();
             MaskSettings = new MaskSettings();
         }
-        public char PasswordChar { get { return Owner.PasswordChar; } set { Owner.PasswordChar = value; } }
+        /// <summary>Shown for each character, in the editor and in a grid column that uses these settings.</summary>
+        public char PasswordChar { get { return passwordChar; } set { passwordChar = value; if (Owner != null) Owner.PasswordChar = value; } }
         public bool UseSystemPasswordChar { get { return Owner.UseSystemPasswordChar; } set { Owner.UseSystemPasswordChar = value; } }
         public bool ReadOnly { get { return Owner.ReadOnly; } set { Owner.ReadOnly = value; } }
         public bool AllowFocused { get { return Owner.TabStop; } set { Owner.TabStop = value; } }
@@ -282,6 +297,13 @@ namespace DevExpress.XtraEditors.Repository
     {
         public RepositoryItemDateEdit() { CalendarTimeProperties = new RepositoryItemButtonEdit(); }
         public RepositoryItemButtonEdit CalendarTimeProperties { get; private set; }
+    }
+
+    public class RepositoryItemCheckEdit : RepositoryItem
+    {
+        internal CheckEdit Owner;
+        /// <summary>The text beside the box.</summary>
+        public string Caption { get { return Owner.Text; } set { Owner.Text = value; } }
     }
 
     public class RepositoryItemPictureEdit : RepositoryItem

@@ -10,6 +10,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using DevExpress.Utils;
+using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.Grid;
@@ -29,6 +30,7 @@ namespace DevExpress.XtraGrid
             SelectionMode = DataGridViewSelectionMode.FullRowSelect;
             MultiSelect = false;
             ViewCollection = new List<BaseView>();
+            RepositoryItems = new List<RepositoryItem>();
         }
 
         public BaseView MainView
@@ -38,6 +40,36 @@ namespace DevExpress.XtraGrid
         }
         public object MenuManager { get; set; }
         public List<BaseView> ViewCollection { get; private set; }
+        public List<RepositoryItem> RepositoryItems { get; private set; }
+
+        /// <summary>The text settings of a column's ColumnEdit, if it has some.</summary>
+        RepositoryItemTextEdit Edit(int column)
+        {
+            GridView v = mainView as GridView;
+            GridColumn c = v == null || column < 0 ? null : v.Columns.Find(x => x.Column.Index == column);
+            return c == null ? null : c.ColumnEdit as RepositoryItemTextEdit;
+        }
+
+        /// <summary>A column whose ColumnEdit has a PasswordChar shows that character for each one of the text.</summary>
+        protected override void OnCellFormatting(DataGridViewCellFormattingEventArgs e)
+        {
+            base.OnCellFormatting(e);
+            RepositoryItemTextEdit r = Edit(e.ColumnIndex);
+            if (r != null && r.PasswordChar != '\0' && e.Value != null)
+            {
+                e.Value = new string(r.PasswordChar, Convert.ToString(e.Value).Length);
+                e.FormattingApplied = true;
+            }
+        }
+
+        protected override void OnEditingControlShowing(DataGridViewEditingControlShowingEventArgs e)
+        {
+            base.OnEditingControlShowing(e);
+            RepositoryItemTextEdit r = Edit(CurrentCell == null ? -1 : CurrentCell.ColumnIndex);
+            TextBox t = e.Control as TextBox;
+            if (t != null)
+                t.PasswordChar = r == null ? '\0' : r.PasswordChar;
+        }
 
         /// <summary>A new data source gets one column per field, as long as there are none.</summary>
         protected override void OnDataSourceChanged(EventArgs e)
@@ -85,6 +117,7 @@ namespace DevExpress.XtraGrid.Columns
         public bool Visible { get { return Column.Visible; } set { Column.Visible = value; } }
         public FormatInfo DisplayFormat { get; private set; }
         public AppearanceObject AppearanceCell { get; private set; }
+        public RepositoryItem ColumnEdit { get; set; }
 
         public int MaxWidth
         {
@@ -252,6 +285,27 @@ namespace DevExpress.XtraGrid.Views.Grid
                 if (value >= 0 && value < RowCount && first != null)
                     GridControl.CurrentCell = GridControl.Rows[value].Cells[first.Column.Index];
             }
+        }
+
+        /// <summary>The row of the focused row, for a DataTable or DataView source; otherwise null.</summary>
+        public DataRow GetFocusedDataRow()
+        {
+            int h = FocusedRowHandle;
+            DataRowView v = h >= 0 && h < RowCount ? GridControl.Rows[h].DataBoundItem as DataRowView : null;
+            return v == null ? null : v.Row;
+        }
+
+        /// <summary>Ends the editing of the focused cell, keeping its value.</summary>
+        public void CloseEditor()
+        {
+            GridControl.EndEdit();
+        }
+
+        /// <summary>Writes the focused row's edited values into its data source.</summary>
+        public void UpdateCurrentRow()
+        {
+            if (GridControl.DataSource != null && GridControl.BindingContext != null)
+                GridControl.BindingContext[GridControl.DataSource, GridControl.DataMember].EndCurrentEdit();
         }
 
         /// <summary>The value of a field of a row, or null when there is no such row or field.</summary>

@@ -2,13 +2,32 @@
 // built on a WinForms TreeView. A node holds the values it was appended with and shows the first.
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Windows.Forms;
+using DevExpress.XtraTreeList.Columns;
 using DevExpress.XtraTreeList.Nodes;
 
 namespace DevExpress.XtraTreeList
 {
-    public class TreeList : TreeView
+    public class TreeListOptionsBehavior
     {
+        internal TreeList Owner;
+        /// <summary>Whether a node's text can be edited in place.</summary>
+        public bool Editable { get { return Owner.LabelEdit; } set { Owner.LabelEdit = value; } }
+    }
+
+    public class TreeList : TreeView, ISupportInitialize
+    {
+        public TreeList()
+        {
+            Columns = new List<TreeListColumn>();
+            OptionsBehavior = new TreeListOptionsBehavior { Owner = this };
+        }
+
+        /// <summary>The columns; a node shows the value of the first.</summary>
+        public List<TreeListColumn> Columns { get; private set; }
+        public TreeListOptionsBehavior OptionsBehavior { get; private set; }
+
         /// <summary>The top-level nodes.</summary>
         public new TreeListNodes Nodes { get { return new TreeListNodes(base.Nodes); } }
 
@@ -28,6 +47,21 @@ namespace DevExpress.XtraTreeList
                 parentNode.TreeNodes.Add(n);
             return n;
         }
+
+        void ISupportInitialize.BeginInit() { }
+        void ISupportInitialize.EndInit() { }
+    }
+}
+
+namespace DevExpress.XtraTreeList.Columns
+{
+    public class TreeListColumn
+    {
+        public string Name { get; set; }
+        public string Caption { get; set; }
+        public string FieldName { get; set; }
+        public bool Visible { get; set; }
+        public int VisibleIndex { get; set; }
     }
 }
 
@@ -49,6 +83,12 @@ namespace DevExpress.XtraTreeList.Nodes
         public new TreeListNodes Nodes { get { return new TreeListNodes(base.Nodes); } }
 
         public TreeListNode ParentNode { get { return Parent as TreeListNode; } }
+
+        public bool Expanded
+        {
+            get { return IsExpanded; }
+            set { if (value) Expand(); else Collapse(); }
+        }
 
         /// <summary>The value of the column at this index.</summary>
         public object GetValue(int column) { return values[column]; }
