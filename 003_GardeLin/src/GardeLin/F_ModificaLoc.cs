@@ -268,8 +268,9 @@ namespace GardeLin
                 Process procApri = new Process();
                 procApri.StartInfo.RedirectStandardOutput = false;
                 procApri.StartInfo.UseShellExecute = true;
-                procApri.StartInfo.FileName = aa_file;
-                procApri.StartInfo.Arguments = "";
+                // Mono hands no document to the desktop's opener: on Unix the opener is started by name.
+                procApri.StartInfo.FileName = Environment.OSVersion.Platform == PlatformID.Unix ? "xdg-open" : aa_file;
+                procApri.StartInfo.Arguments = Environment.OSVersion.Platform == PlatformID.Unix ? "\"" + aa_file + "\"" : "";
                 procApri.Start();
                 int pid = -1;
                 try
