@@ -602,7 +602,7 @@ namespace GardeLin
             b_aggiorna.Visibility = BarItemVisibility.Never;
             string ab = "DorsatoUpdate.exe";
             
-            if (System.IO.File.Exists("mitevex.exe") || System.IO.File.Exists("abkupdate.exe"))
+            if (System.IO.File.Exists("MiteVex.exe") || System.IO.File.Exists("abkupdate.exe"))
             {
                 if (!System.IO.File.Exists("abkupdate.exe"))
                     ab = "MiteVex.exe";
@@ -613,7 +613,7 @@ namespace GardeLin
                 ps.StartInfo.Verb = "runas";
                 if (exitprog)
                 {
-                    string ap = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
+                    string ap = Application.ExecutablePath;
                     ps.StartInfo.Arguments = "0 /P:\"" +  ap + "\"";
                 }
                 try

@@ -59,7 +59,7 @@ namespace GardeLin {
             System.Windows.Forms.Label aKT_MESSAGGIOLabel;
             System.Windows.Forms.Label aKT_MAILLabel;
             System.Windows.Forms.Label aKT_PHONELabel;
-            System.Windows.Forms.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(F_Ticket));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(F_Ticket));
             aKT_MAILLabel = new System.Windows.Forms.Label();
             aKT_PHONELabel = new System.Windows.Forms.Label();
             this.dS_SOLMEREN = new GardeLin.DS_SOLMEREN();
