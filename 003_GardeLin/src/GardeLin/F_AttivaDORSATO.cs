@@ -45,7 +45,14 @@ namespace GardeLin
             }
         private void F_AttivaDORSATO_Load(object sender, EventArgs e)
             {
-            this.aK_INSTALLAZIONITableAdapter.FillByCPU(this.dS_SOLMEREN.AK_INSTALLAZIONI, g_processorid);
+            // The licence server may not answer: the window then opens with empty fields.
+            try
+                {
+                this.aK_INSTALLAZIONITableAdapter.FillByCPU(this.dS_SOLMEREN.AK_INSTALLAZIONI, g_processorid);
+                }
+            catch (System.Exception)
+                {
+                }
             if (dS_SOLMEREN.AK_INSTALLAZIONI.Rows.Count >0)
                 {
                 t_cod.Text = this.dS_SOLMEREN.AK_INSTALLAZIONI.Rows[0]["IDCLIENTE"].ToString();
@@ -88,7 +95,15 @@ namespace GardeLin
                 System.Windows.Forms.MessageBox.Show(GardeLin.Properties.Resources.FAtt_msg01, GardeLin.Properties.Resources.msg_attenzione);
                 return;
                 }
-            aK_INSTALLAZIONITableAdapter.FillByCpuLic(this.dS_SOLMEREN.AK_INSTALLAZIONI,vg);
+            // A licence server that does not answer refuses the key, as an unknown key is refused.
+            try
+                {
+                aK_INSTALLAZIONITableAdapter.FillByCpuLic(this.dS_SOLMEREN.AK_INSTALLAZIONI,vg);
+                }
+            catch (System.Exception)
+                {
+                dS_SOLMEREN.AK_INSTALLAZIONI.Clear();
+                }
             if(dS_SOLMEREN.AK_INSTALLAZIONI.Rows.Count<1)
                 {
                 System.Windows.Forms.MessageBox.Show(GardeLin.Properties.Resources.FAtt_msg02, GardeLin.Properties.Resources.msg_attenzione);
