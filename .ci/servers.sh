@@ -2,11 +2,12 @@
 # Starts on 127.0.0.1 the servers that the tests and runs use:
 #  - WebDAV (rclone) on :8081 over /tmp/ci-srv/dav, user gardelin / gardelin (GardeLin's folders);
 #  - HTTP on :80 over /tmp/ci-srv/ftp/files (MiteVex's wbase, GardeLin's dorsato.txt);
-#  - FTP (vsftpd) on :21, user mitevex / mitevex, home /tmp/ci-srv/ftp (MiteVex's fbase is files/).
+#  - FTP (vsftpd) on :21, user mitevex / mitevex, home /tmp/ci-srv/ftphome (MiteVex's fbase is files/):
+#    a folder of its own, so that a test can hold a file on one server and not on the other.
 # Names such as updates.example are pointed at 127.0.0.1 by tests/run.sh, not here.
 set -eu
 SRV=/tmp/ci-srv
-mkdir -p "$SRV/dav" "$SRV/ftp/files"
+mkdir -p "$SRV/dav" "$SRV/ftp/files" "$SRV/ftphome/files"
 for f in "$SRV"/*.pid; do [ -f "$f" ] && kill "$(cat "$f")" 2>/dev/null || true; rm -f "$f"; done
 pkill -x vsftpd 2>/dev/null || true
 
@@ -15,9 +16,9 @@ nohup rclone serve webdav "$SRV/dav" --addr 127.0.0.1:8081 --user gardelin --pas
 nohup python3 -m http.server 80 --bind 127.0.0.1 --directory "$SRV/ftp/files" \
   > "$SRV/http.log" 2>&1 & echo $! > "$SRV/http.pid"
 
-id mitevex >/dev/null 2>&1 || useradd -M -d "$SRV/ftp" -s /bin/bash mitevex
+id mitevex >/dev/null 2>&1 || useradd -M -d "$SRV/ftphome" -s /bin/bash mitevex
 echo 'mitevex:mitevex' | chpasswd
-usermod -d "$SRV/ftp" mitevex
+usermod -d "$SRV/ftphome" mitevex 2>/dev/null || true
 chmod -R a+rwX "$SRV"
 mkdir -p /var/run/vsftpd/empty
 cat > "$SRV/vsftpd.conf" <<CONF

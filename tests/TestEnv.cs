@@ -19,8 +19,9 @@ namespace Tests
         public static string DavUser => Env("DAV_USER", "gardelin");
         public static string DavPass => Env("DAV_PASS", "gardelin");
 
-        // Update server of MiteVex: http://updates.example/ serves UpdDir, ftp://updates.example/files/ the same folder.
+        // Update server of MiteVex: http://updates.example/ serves UpdDir, ftp://updates.example/files/ serves FtpDir.
         public static string UpdDir => Env("UPD_DIR", "/tmp/ci-srv/ftp/files");
+        public static string FtpDir => Env("FTP_DIR", "/tmp/ci-srv/ftphome/files");
 
         public static string BinDir => Path.GetDirectoryName(typeof(TestEnv).Assembly.Location);
 

@@ -141,7 +141,7 @@ namespace MiteVex
                     {
                         if (rinomina)
                         {
-                            String file_appoggio = Path.GetDirectoryName(l_file_destinazione) + "\\" + Path.GetFileNameWithoutExtension(l_file_destinazione) + ".bak" ;
+                            String file_appoggio = Path.Combine(Path.GetDirectoryName(l_file_destinazione), Path.GetFileNameWithoutExtension(l_file_destinazione) + ".bak");
                             File.Delete(file_appoggio);
                             File.Move(l_file_destinazione, file_appoggio);
                         }
@@ -240,6 +240,7 @@ namespace MiteVex
                             }
                         } while (!(x2 <= 0));
                         w2.Close();
+                        w3.Close();
                         if (File.Exists(fl))
                         {
                             string l_file_spostamento = Path.GetDirectoryName(fl) + "\\" + Path.GetFileNameWithoutExtension(fl) + "." + DateTime.Now.ToString("AUyyyyMMddHHmm");
@@ -466,9 +467,9 @@ namespace MiteVex
                     newPath = (string)l_risposta[i];
                     if (newPath.Trim() != "")
                     {
-                        if (Download3(wbase + cartella + "/" + newPath, cx + "\\" + newPath, 1) != 1)
+                        if (Download3(wbase + cartella + "/" + newPath, Environment.CurrentDirectory + "\\" + cx + "\\" + newPath, 1) != 1)
                         {
-                            Download_ftp(fbase + cartella + "/" + newPath, cx + "\\" + newPath, 1, w1.Credentials);
+                            Download_ftp(fbase + cartella + "/" + newPath, Environment.CurrentDirectory + "\\" + cx + "\\" + newPath, 1, w1.Credentials);
                         }
                     }
                 }
