@@ -144,6 +144,15 @@ namespace DevExpress.XtraGrid.Columns
                 order.Remove(this);
                 order.Insert(Math.Min(value, order.Count), this);
                 order.AddRange(owner.Where(c => !c.Visible));
+                // The grid's columns are put in this order too: Mono's DataGridView sorts equal
+                // display indexes by their place in the collection.
+                DataGridViewColumnCollection cols = Column.DataGridView.Columns;
+                for (int i = 0; i < order.Count; i++)
+                    if (order[i].Column.Index != i)
+                    {
+                        cols.Remove(order[i].Column);
+                        cols.Insert(i, order[i].Column);
+                    }
                 for (int i = 0; i < order.Count; i++)
                     order[i].Column.DisplayIndex = i;
             }
