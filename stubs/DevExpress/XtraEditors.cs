@@ -166,6 +166,13 @@ namespace DevExpress.XtraEditors
     {
         public GroupControl() { Appearance = new AppearanceObject(); }
         public AppearanceObject Appearance { get; private set; }
+
+        /// <summary>Docks the children once shown: Mono drops a layout left pending by ResumeLayout(false).</summary>
+        protected override void OnCreateControl()
+        {
+            base.OnCreateControl();
+            PerformLayout();
+        }
         void ISupportInitialize.BeginInit() { }
         void ISupportInitialize.EndInit() { }
     }
@@ -173,6 +180,13 @@ namespace DevExpress.XtraEditors
     public class PanelControl : Panel, ISupportInitialize
     {
         public PanelControl() { BorderStyle = BorderStyle.FixedSingle; }
+
+        /// <summary>Docks the children once shown: Mono drops a layout left pending by ResumeLayout(false).</summary>
+        protected override void OnCreateControl()
+        {
+            base.OnCreateControl();
+            PerformLayout();
+        }
         void ISupportInitialize.BeginInit() { }
         void ISupportInitialize.EndInit() { }
     }

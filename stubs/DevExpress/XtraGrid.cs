@@ -29,6 +29,7 @@ namespace DevExpress.XtraGrid
             RowHeadersVisible = false;
             SelectionMode = DataGridViewSelectionMode.FullRowSelect;
             MultiSelect = false;
+            BackgroundColor = SystemColors.Window;
             ViewCollection = new List<BaseView>();
             RepositoryItems = new List<RepositoryItem>();
         }
