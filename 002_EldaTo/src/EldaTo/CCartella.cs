@@ -30,6 +30,8 @@ namespace EldaTo
         SQLiteDataAdapter a_tr;
         SQLiteCommandBuilder cb_fil;
         SQLiteCommandBuilder cb_tr;
+        // A connection of this folder's own: each folder runs on its own thread.
+        SQLiteConnection sq;
         /// <summary>
         /// Static and shared by every folder. It is read and written only through the lock below.
         /// </summary>
@@ -100,10 +102,12 @@ namespace EldaTo
 
             g_locdir = g_dr["AKC_CLOC"].ToString();
             g_ud = g_dr["AKC_TIPOSYNC"].ToString();
+            sq = new SQLiteConnection(copz.sq.ConnectionString);
+            sq.Open();
             tc_trasf = new DataTable();
             tc_files = new DataTable();
             tc_files.Rows.Clear();
-            a_fil = new SQLiteDataAdapter("SELECT * FROM AKF_FILES WHERE AKF_C_ID=" + id_cart.ToString(), copz.sq);
+            a_fil = new SQLiteDataAdapter("SELECT * FROM AKF_FILES WHERE AKF_C_ID=" + id_cart.ToString(), sq);
             try
             {
                 a_fil.Fill(tc_files);
@@ -126,7 +130,7 @@ namespace EldaTo
             tc_trasf.Rows.Clear();
             // This query is not filtered by folder, so tc_trasf holds pending transfers of every
             // folder. The views and Select calls filter by AKT_C_ID.
-            a_tr = new SQLiteDataAdapter("SELECT * FROM AKT_TRASF WHERE AKT_FATTO='N' ORDER BY AKT_ID", copz.sq);
+            a_tr = new SQLiteDataAdapter("SELECT * FROM AKT_TRASF WHERE AKT_FATTO='N' ORDER BY AKT_ID", sq);
             try
             {
                 a_tr.Fill(tc_trasf);
@@ -146,7 +150,7 @@ namespace EldaTo
             };
 
             // verifico quanti file dovrò trasferire al termine dell'analisi
-            SQLiteCommand c = new SQLiteCommand("SELECT * FROM AKF_FILES WHERE AKF_ESCLUSO='N' AND AKF_TIPO='F' AND AKF_C_ID=" + id_cart.ToString() + "  AND AKF_AGGIORNARE='N' ", copz.sq);
+            SQLiteCommand c = new SQLiteCommand("SELECT * FROM AKF_FILES WHERE AKF_ESCLUSO='N' AND AKF_TIPO='F' AND AKF_C_ID=" + id_cart.ToString() + "  AND AKF_AGGIORNARE='N' ", sq);
             g_datrasferire = Convert.ToInt32(c.ExecuteScalar());
 
             err_status = 0;
@@ -350,6 +354,7 @@ namespace EldaTo
                             // loop has ended.
                             copz.g_reset = true;
                             fl_restart = true;
+                            SetSharedVariable(false);
                         }
 
 
@@ -1042,7 +1047,7 @@ namespace EldaTo
             {
                 // Completed transfers of this folder are purged from the database, and the pending
                 // queue is reloaded for all folders, since the adapter query has no folder filter.
-                SQLiteCommand c = new SQLiteCommand("DELETE FROM AKT_TRASF WHERE AKT_FATTO='S' AND AKT_C_ID=" + id_cart.ToString(), copz.sq);
+                SQLiteCommand c = new SQLiteCommand("DELETE FROM AKT_TRASF WHERE AKT_FATTO='S' AND AKT_C_ID=" + id_cart.ToString(), sq);
                 c.ExecuteNonQuery();
 
                 tc_trasf.Rows.Clear();
@@ -1530,7 +1535,7 @@ namespace EldaTo
                         AggiungiFileMP(id_cart, "C", "F", cartella + "/" + dorsato[k].nome, dorsato[k].lastmodified, dorsato[k].Lenght, g_serv.g_pref);
                     }
                 }
-                if (g_ud != "D")
+                if (g_ud != "U")
                 {
                     EliminatiSuCloud(cartella, dorsato, false, true);
                 }
@@ -2385,7 +2390,7 @@ namespace EldaTo
                             if (ix1 > 0)
                             {
                                 string org = dir.Substring(0, ix1).Replace('\\', '/');
-                                string dst = dir.Substring(ix1 + 8).Replace('\\', '/');
+                                string dst = dir.Substring(ix1 + 13).Replace('\\', '/');
                                 org = org.Substring(g_folder_primario.Length);
                                 if (org.StartsWith("/")) org = org.Substring(1);
                                 dr["AKT_FATTO"] = "S";
@@ -2565,7 +2570,7 @@ namespace EldaTo
                             if (ix1 > 0)
                             {
                                 string org = dir.Substring(0, ix1);
-                                string dst = dir.Substring(ix1 + 8);
+                                string dst = dir.Substring(ix1 + 13);
                                 org = org.Substring(g_folder_primario.Length);
                                 if (org.StartsWith("/")) org = org.Substring(1);
                                 dr["AKT_FATTO"] = "S";
@@ -2827,12 +2832,11 @@ namespace EldaTo
             // "C:\\S" is stored as "a\\b.txt".
             if (loc_cloud == "L")
             {
-                rim = file.Substring(g_loc.Length);
+                rim = file.Substring(g_loc.Length).Replace("/", "\\");
                 if (rim.StartsWith("\\"))
                 {
                     rim = rim.Substring(1);
                 }
-                rim = rim.Replace("/", "\\");
                 if (rim == "")
                 {
                     return null;
@@ -3070,7 +3074,7 @@ namespace EldaTo
                     if (ix1 > 0)
                     {
                         gfil = file.Substring(0, ix1);
-                        gfil2 = file.Substring(ix1 + 8);
+                        gfil2 = file.Substring(ix1 + 13);
                         file = gfil;
                         gfil2 = gfil2.Substring(g_loc.Length);
                         if (gfil2.StartsWith("\\")) gfil2 = gfil2.Substring(1);
@@ -3084,7 +3088,8 @@ namespace EldaTo
                 if (gfil.StartsWith("\\"))
                     gfil = gfil.Substring(1);
                 gfil = gfil.Replace("\\", "/");
-                if (gfil.StartsWith("/"))
+                // "R" names a local path, which keeps its root.
+                if (gfil.StartsWith("/") && ud != "R")
                     gfil = gfil.Substring(1);
             }
             else if (ud == "D")
