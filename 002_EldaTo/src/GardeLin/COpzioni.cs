@@ -1428,7 +1428,14 @@ namespace GardeLin
             // it hidden.
             uint flags = (uint)FCS_FORCEWRITE | FCS_WRITEHIDDEN;
             string fo = folder;
-            SHGetSetFolderCustomSettings(ref f, fo, flags);
+            try
+            {
+                SHGetSetFolderCustomSettings(ref f, fo, flags);
+            }
+            catch (Exception ex)
+            {
+                // Shell32 is Windows' own: elsewhere (Mono) the folder keeps its icon.
+            }
             try
             {
                 Directory.SetLastWriteTime(folder, d);

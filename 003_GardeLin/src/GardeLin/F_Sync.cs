@@ -359,6 +359,7 @@ namespace GardeLin
         {
             this.Visible = true;
             this.WindowState = FormWindowState.Normal;
+            F_Sync_Resize(sender, e); // Mono raises no Resize when the window is restored
         }
 
         private void aknot_MouseClick(object sender, MouseEventArgs e)
@@ -413,7 +414,7 @@ namespace GardeLin
             aknot.Visible = false;
             this.Show();
             this.WindowState = FormWindowState.Normal;
-
+            F_Sync_Resize(sender, e); // Mono raises no Resize when the window is restored
         }
 
         private void bw1_DoWork(object sender, DoWorkEventArgs e)
