@@ -637,7 +637,7 @@ namespace GardeLin
         }
         public void RiavviaDORSATO (bool opz)
         {
-            string a = System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName;
+            string a = Application.ExecutablePath;
             string param;
             param = "/O"; // open
             if (!opz)
