@@ -201,6 +201,11 @@ namespace Tests
                 Assert.True(TestEnv.WaitFor(() => menu.Visible, 5000), "no tray menu");
                 menu.Items[0].PerformClick();
                 Tornata(f);
+                var o = new COpzioni();
+                o.LeggiOpzioni();
+                o.AggiungiEvento(0, 1, "Prova", "evento dopo", "");
+                o.sq.Close();
+                Assert.True(TestEnv.WaitFor(() => Colonna(Campo<GridControl>(f, "gc_eventi"), "AKL_DESCR").Contains("evento dopo"), 10000), "new event not shown");
             });
         }
 
