@@ -124,8 +124,11 @@ namespace DevExpress.XtraBars
     {
         readonly ContextMenuStrip menu = new ContextMenuStrip();
 
-        public PopupMenu() { ItemLinks = new BarItemLinkCollection(Rebuild); }
-        public PopupMenu(IContainer container) : this() { container.Add(this); }
+        public PopupMenu(IContainer container)
+        {
+            ItemLinks = new BarItemLinkCollection(Rebuild);
+            container.Add(this);
+        }
 
         public BarItemLinkCollection ItemLinks { get; private set; }
         public string Name { get; set; }

@@ -287,7 +287,6 @@ namespace DevExpress.XtraEditors.Repository
         }
         /// <summary>Shown for each character, in the editor and in a grid column that uses these settings.</summary>
         public char PasswordChar { get { return passwordChar; } set { passwordChar = value; if (Owner != null) Owner.PasswordChar = value; } }
-        public bool UseSystemPasswordChar { get { return Owner.UseSystemPasswordChar; } set { Owner.UseSystemPasswordChar = value; } }
         public bool ReadOnly { get { return Owner.ReadOnly; } set { Owner.ReadOnly = value; } }
         public bool AllowFocused { get { return Owner.TabStop; } set { Owner.TabStop = value; } }
         public FormatInfo DisplayFormat { get; private set; }
