@@ -11,7 +11,7 @@ mkdir -p "$SRV/dav" "$SRV/ftp/files" "$SRV/ftphome/files"
 for f in "$SRV"/*.pid; do [ -f "$f" ] && kill "$(cat "$f")" 2>/dev/null || true; rm -f "$f"; done
 pkill -x vsftpd 2>/dev/null || true
 
-nohup rclone serve webdav "$SRV/dav" --addr 127.0.0.1:8081 --user gardelin --pass gardelin \
+nohup rclone serve webdav "$SRV/dav" --addr 127.0.0.1:8081 --user gardelin --pass gardelin --dir-cache-time 1s \
   > "$SRV/dav.log" 2>&1 & echo $! > "$SRV/dav.pid"
 nohup python3 -m http.server 80 --bind 127.0.0.1 --directory "$SRV/ftp/files" \
   > "$SRV/http.log" 2>&1 & echo $! > "$SRV/http.pid"
