@@ -227,6 +227,8 @@ namespace Tests
                 Assert.Equal(2, msgs.Count);
                 Assert.True(f.IsDisposed);
                 Assert.True(TestEnv.WaitFor(() => cicli.All(t => t.IsCompleted), 90000), "a folder's loop is still running");
+                // The status pipe is free again.
+                new System.IO.Pipes.NamedPipeServerStream("ABKNP").Dispose();
             });
         }
 

@@ -359,7 +359,8 @@ namespace GardeLin
         {
             this.Visible = true;
             this.WindowState = FormWindowState.Normal;
-            F_Sync_Resize(sender, e); // Mono raises no Resize when the window is restored
+            aknot.Visible = false; // Mono raises no Resize when the window is restored
+            timer1.Enabled = true;
         }
 
         private void aknot_MouseClick(object sender, MouseEventArgs e)
@@ -414,7 +415,7 @@ namespace GardeLin
             aknot.Visible = false;
             this.Show();
             this.WindowState = FormWindowState.Normal;
-            F_Sync_Resize(sender, e); // Mono raises no Resize when the window is restored
+            timer1.Enabled = true; // Mono raises no Resize when the window is restored
         }
 
         private void bw1_DoWork(object sender, DoWorkEventArgs e)
@@ -684,6 +685,7 @@ namespace GardeLin
             .StartNew(() =>
             {
                 var namedPipeServerStream = new NamedPipeServerStream("ABKNP");
+                source.Token.Register(namedPipeServerStream.Dispose); // exit (source.Cancel) ends the pipe server too
                 namedPipeServerStream.WaitForConnection();
 
                 var streamReader = new StreamReader(namedPipeServerStream);
