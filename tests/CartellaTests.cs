@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SQLite;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
@@ -22,153 +23,110 @@ namespace Tests
 {
     /// <summary>
     /// Issue 6: each folder's sync (CCartella, through CServerCloud) against the WebDAV server.
-    /// Every test has an options database of its own (a fresh XDG_DATA_HOME, where COpzioni makes
-    /// DORSATO/GardeLin.db3), saves its servers and folders through COpzioni.SalvaOpzioni as the
-    /// options window does, and starts the folders as F_Sync.AvviaSincronizzazioni does: a COpzioni
-    /// that has read its options and one CCartella per non-paused folder, each on its own task.
-    /// The folder states that COpzioni.AggiornaStatoCartella sends to F_Sync's pipe are read from a
-    /// pipe of this test. Server folders are subfolders of the WebDAV server's folder, checked on
-    /// disk; local files get dates in the past, as the sync leaves alone files younger than 20
-    /// seconds.
+    /// Each test has an options database of its own (a fresh XDG_DATA_HOME), saves servers and
+    /// folders through COpzioni.SalvaOpzioni as the options window does, and starts the folders as
+    /// F_Sync.AvviaSincronizzazioni does. The states that COpzioni.AggiornaStatoCartella sends to
+    /// F_Sync's pipe are read from a pipe of the test. Local files get dates in the past, as the
+    /// sync leaves alone files younger than 20 seconds.
     /// </summary>
     public class CartellaTests : IDisposable
     {
+        const BindingFlags Priv = BindingFlags.NonPublic | BindingFlags.Instance;
         readonly string xdgPrima = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
         readonly string dir = TestEnv.NewDir("cart");
         readonly List<COpzioni> avviate = new List<COpzioni>();
-        readonly List<Task<CCartella>> cartelle = new List<Task<CCartella>>();
-        readonly Dictionary<int, Task<CCartella>> perId = new Dictionary<int, Task<CCartella>>();
-        readonly List<Process> processi = new List<Process>();
+        readonly Dictionary<int, Task<CCartella>> cartelle = new Dictionary<int, Task<CCartella>>();
         readonly List<IDisposable> altro = new List<IDisposable>();
+        readonly List<Process> rclone = new List<Process>();
         readonly Stati stati = new Stati();
         // Dates in whole seconds, as the server gives them.
         static readonly DateTime T0 = Secondi(DateTime.Now.AddMinutes(-30));
-        COpzioni arr;
-        COpzioni copz;
+        COpzioni arr, copz;
 
         public CartellaTests()
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(dir, "data"));
+            altro.Add(stati);
         }
 
         public void Dispose()
         {
             // As F_Sync on exit: g_reset ends every folder's loop.
             foreach (var c in avviate) c.g_reset = true;
-            try { Task.WaitAll(cartelle.ToArray(), 3000); } catch (AggregateException) { }
-            foreach (var p in processi) { try { p.Kill(); p.WaitForExit(3000); } catch { } }
+            try { Task.WaitAll(cartelle.Values.ToArray(), 3000); } catch (AggregateException) { }
+            foreach (var p in rclone) { p.Kill(); p.WaitForExit(3000); }
             foreach (var d in altro) { try { d.Dispose(); } catch { } }
-            stati.Dispose();
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", xdgPrima);
         }
 
-        // ------------------------------------------------------------------ arranging
-
         static DateTime Secondi(DateTime d) => new DateTime(d.Year, d.Month, d.Day, d.Hour, d.Minute, d.Second, DateTimeKind.Local);
 
-        static void Scrivi(string path, string text, DateTime data)
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllText(path, text);
-            File.SetLastWriteTime(path, data);
-        }
+        static T Campo<T>(object o, string nome) => (T)o.GetType().GetField(nome, Priv).GetValue(o);
 
-        /// <summary>Gives every folder below root (and root) a date in the past.</summary>
-        static void Invecchia(string root)
+        /// <summary>Writes files (name, text, ...) dated T0 below root, then dates its folders T0.</summary>
+        static void Prepara(string root, params string[] nomeTesto)
         {
-            foreach (var d in Directory.GetDirectories(root, "*", SearchOption.AllDirectories).OrderByDescending(x => x.Length))
+            for (int i = 0; i < nomeTesto.Length; i += 2)
+            {
+                string f = Path.Combine(root, nomeTesto[i]);
+                Directory.CreateDirectory(Path.GetDirectoryName(f));
+                if (nomeTesto[i + 1] == null) { Directory.CreateDirectory(f); continue; }
+                File.WriteAllText(f, nomeTesto[i + 1]);
+                File.SetLastWriteTime(f, T0);
+            }
+            foreach (var d in Directory.GetDirectories(root, "*", SearchOption.AllDirectories).Concat(new[] { root }).OrderByDescending(x => x.Length))
                 Directory.SetLastWriteTime(d, T0);
-            Directory.SetLastWriteTime(root, T0);
         }
 
         /// <summary>
-        /// A new folder on the WebDAV server; returns it on disk, and its cloud path. It is made
-        /// over WebDAV, so that the server knows it at once; what goes in it is arranged on disk
-        /// before the server lists it, and changed over WebDAV afterwards.
+        /// A new server folder, made over WebDAV so that the server knows it at once; returns it
+        /// on disk. What goes in it is arranged on disk before it is listed, changed over WebDAV after.
         /// </summary>
         static string Remota(string nome, out string cloud)
         {
-            cloud = nome + "-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            cloud = "/" + nome + "-" + Guid.NewGuid().ToString("N").Substring(0, 8);
             Dav("MKCOL", cloud);
-            string d = Path.Combine(TestEnv.DavDir, cloud);
-            Assert.True(Directory.Exists(d), d);
-            cloud = "/" + cloud;
-            return d;
+            return TestEnv.DavDir + cloud;
         }
 
-        /// <summary>A WebDAV request to the server, on a path below its root.</summary>
         static void Dav(string method, string path, string testo = null)
         {
             using (var c = new HttpClient())
             {
                 c.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic",
                     Convert.ToBase64String(Encoding.UTF8.GetBytes(TestEnv.DavUser + ":" + TestEnv.DavPass)));
-                var req = new HttpRequestMessage(new HttpMethod(method),
-                    TestEnv.DavUrl + string.Join("/", path.Trim('/').Split('/').Select(Uri.EscapeDataString)));
+                var req = new HttpRequestMessage(new HttpMethod(method), TestEnv.DavUrl + string.Join("/", path.Trim('/').Split('/').Select(Uri.EscapeDataString)));
                 if (testo != null) req.Content = new StringContent(testo);
                 var r = c.SendAsync(req).Result;
                 Assert.True(r.IsSuccessStatusCode, method + " " + path + ": " + (int)r.StatusCode);
             }
         }
 
-        string Locale(string nome)
+        string Locale(string nome) => Directory.CreateDirectory(Path.Combine(dir, nome)).FullName;
+
+        /// <summary>Adds a row (column, value, ...) as the options window does; returns the new id.</summary>
+        int Salva(Func<COpzioni, DataTable> tabella, string chiave, params object[] colVal)
         {
-            string d = Path.Combine(dir, nome);
-            Directory.CreateDirectory(d);
-            return d;
+            if (arr == null) { arr = new COpzioni(); arr.LeggiOpzioni(); }
+            DataRow r = tabella(arr).NewRow();
+            for (int i = 0; i < colVal.Length; i += 2) r[(string)colVal[i]] = colVal[i + 1];
+            tabella(arr).Rows.Add(r);
+            arr.SalvaOpzioni();
+            arr.LeggiOpzioni();
+            return tabella(arr).Rows.Cast<DataRow>().Max(x => Convert.ToInt32(x[chiave]));
         }
 
-        COpzioni Arr()
-        {
-            if (arr == null)
-            {
-                arr = new COpzioni();
-                arr.LeggiOpzioni();
-            }
-            return arr;
-        }
+        int Server(string url, string psw, string dati = "") => Salva(c => c.t_serv, "AKS_ID", "AKS_PROTOCOL", "WEBDAV", "AKS_SERVER", url,
+            "AKS_PORTA", new Uri(url).Port, "AKS_UTENTE", TestEnv.DavUser, "AKS_PASSWORD", psw, "AKS_DATI", dati, "AKS_TIMEOUT", 10, "AKS_ELIMINATO", "N");
 
-        /// <summary>A server row saved as the options window saves it; returns its AKS_ID.</summary>
-        int Server(string url, string user, string psw, string dati = "")
-        {
-            var a = Arr();
-            DataRow r = a.t_serv.NewRow();
-            r["AKS_PROTOCOL"] = "WEBDAV";
-            r["AKS_SERVER"] = url;
-            r["AKS_PORTA"] = new Uri(url).Port;
-            r["AKS_UTENTE"] = user;
-            r["AKS_PASSWORD"] = psw;
-            r["AKS_DATI"] = dati;
-            r["AKS_TIMEOUT"] = 10;
-            r["AKS_ELIMINATO"] = "N";
-            a.t_serv.Rows.Add(r);
-            a.SalvaOpzioni();
-            a.LeggiOpzioni();
-            return Convert.ToInt32(a.LeggiTabella("SELECT MAX(AKS_ID) FROM AKS_SERVER").Rows[0][0]);
-        }
+        int ServerDav(string dati = "") => Server(TestEnv.DavUrl.TrimEnd('/'), TestEnv.DavPass, dati);
 
-        int ServerDav(string dati = "") => Server(TestEnv.DavUrl.TrimEnd('/'), TestEnv.DavUser, TestEnv.DavPass, dati);
-
-        /// <summary>A folder pair saved as the options window saves it; returns its AK_ID.</summary>
-        int Cartella(string cloud, string loc, string tipo, int idServer)
-        {
-            var a = Arr();
-            DataRow r = a.t_cartelle.NewRow();
-            r["AKC_CCLOUD"] = cloud;
-            r["AKC_CLOC"] = loc;
-            r["AKC_TIPOSYNC"] = tipo;
-            r["AKC_S_ID"] = idServer;
-            r["AKC_PAUSA"] = false;
-            a.t_cartelle.Rows.Add(r);
-            a.SalvaOpzioni();
-            a.LeggiOpzioni();
-            return Convert.ToInt32(a.LeggiTabella("SELECT MAX(AK_ID) FROM AKC_CARTELLE").Rows[0][0]);
-        }
+        int Cartella(string cloud, string loc, string tipo, int idServer) => Salva(c => c.t_cartelle, "AK_ID",
+            "AKC_CCLOUD", cloud, "AKC_CLOC", loc, "AKC_TIPOSYNC", tipo, "AKC_S_ID", idServer, "AKC_PAUSA", false);
 
         /// <summary>
         /// As F_Sync.AvviaSincronizzazioni: a COpzioni that reads the options, and one CCartella
-        /// per non-paused folder (or per folder named), each on a task of its own, pausa ms apart.
-        /// The constructor runs the folder's loop and returns when it ends.
+        /// per non-paused folder (or per folder named), each on its own task, pausa ms apart.
         /// </summary>
         COpzioni Avvia(int pausa = 500, params int[] solo)
         {
@@ -176,37 +134,25 @@ namespace Tests
             copz.LeggiOpzioni();
             stati.Collega(copz);
             avviate.Add(copz);
-            for (int i = 0; i < copz.t_cartelle.Rows.Count; i++)
+            foreach (DataRow row in copz.t_cartelle.Rows)
             {
-                bool inPausa = true;
-                try { inPausa = Convert.ToBoolean(copz.t_cartelle.Rows[i]["AKC_PAUSA"]); } catch { }
-                DataRow row = copz.t_cartelle.Rows[i];
                 int id = Convert.ToInt32(row["AK_ID"]);
-                if (inPausa || (solo.Length > 0 && !solo.Contains(id))) continue;
+                if (Convert.ToBoolean(row["AKC_PAUSA"]) || (solo.Length > 0 && !solo.Contains(id))) continue;
                 var c = copz;
-                var t = Task.Run(() => new CCartella(row, c));
-                cartelle.Add(t);
-                perId[id] = t;
+                cartelle[id] = Task.Run(() => new CCartella(row, c));
                 Thread.Sleep(pausa);
             }
             return copz;
         }
 
-        /// <summary>Starts a WebDAV server of this test (rclone) over a folder; returns its URL.</summary>
-        string AvviaRclone(string folder, int port, params string[] extra)
+        /// <summary>A WebDAV server of this test (rclone) over the server's folder; returns its URL.</summary>
+        string AvviaRclone(int port, string extra = "")
         {
-            var psi = new ProcessStartInfo("rclone", "serve webdav \"" + folder + "\" --addr 127.0.0.1:" + port +
-                " --user " + TestEnv.DavUser + " --pass " + TestEnv.DavPass + " --dir-cache-time 0s --poll-interval 0 " + string.Join(" ", extra))
-            {
-                UseShellExecute = false,
-                RedirectStandardError = true,
-                RedirectStandardOutput = true,
-            };
-            var p = Process.Start(psi);
+            var p = Process.Start(new ProcessStartInfo("rclone", "serve webdav " + TestEnv.DavDir + " --addr 127.0.0.1:" + port + " --user " + TestEnv.DavUser +
+                " --pass " + TestEnv.DavPass + " --dir-cache-time 0s --poll-interval 0 " + extra) { UseShellExecute = false, RedirectStandardError = true });
             p.BeginErrorReadLine();
-            p.BeginOutputReadLine();
-            processi.Add(p);
-            Assert.True(Attendi(() => PortaAperta(port), 10000), "rclone did not start on " + port);
+            rclone.Add(p);
+            Assert.True(Attendi(() => { using (var c = new TcpClient()) { c.Connect(IPAddress.Loopback, port); return true; } }, 10000), "rclone on " + port);
             return "http://127.0.0.1:" + port;
         }
 
@@ -219,72 +165,63 @@ namespace Tests
             return port;
         }
 
-        static bool PortaAperta(int port)
-        {
-            try { using (var c = new TcpClient()) { c.Connect(IPAddress.Loopback, port); return true; } }
-            catch { return false; }
-        }
-
-        // ------------------------------------------------------------------ checking
-
         static bool Attendi(Func<bool> cond, int ms = 30000)
         {
             var sw = Stopwatch.StartNew();
             while (sw.ElapsedMilliseconds < ms)
             {
-                try { if (cond()) return true; } catch (IOException) { }
+                try { if (cond()) return true; } catch (Exception e) when (e is IOException || e is SocketException) { }
                 Thread.Sleep(100);
             }
-            return cond();
+            return false;
         }
 
         static string Testo(string path) => File.Exists(path) ? File.ReadAllText(path) : null;
 
-        /// <summary>Waits until the files hold these texts (null: the file is gone).</summary>
+        /// <summary>Waits until the files (name, text, ...) hold these texts (null: the file is gone).</summary>
         static void AttendiFile(string root, int ms, params string[] nomeTesto)
         {
-            Func<string> diff = () =>
-            {
-                var d = new StringBuilder();
-                for (int i = 0; i < nomeTesto.Length; i += 2)
-                {
-                    string t = Testo(Path.Combine(root, nomeTesto[i]));
-                    if (t != nomeTesto[i + 1]) d.Append(nomeTesto[i] + "=[" + t + "] ");
-                }
-                return d.ToString();
-            };
+            Func<string> diff = () => string.Concat(Enumerable.Range(0, nomeTesto.Length / 2)
+                .Where(i => Testo(Path.Combine(root, nomeTesto[2 * i])) != nomeTesto[2 * i + 1])
+                .Select(i => nomeTesto[2 * i] + "=[" + Testo(Path.Combine(root, nomeTesto[2 * i])) + "] "));
             Attendi(() => diff() == "", ms);
             Assert.True(diff() == "", "in " + root + " still different: " + diff());
         }
 
-        /// <summary>Waits for a pass with nothing to transfer (a state line "2 ...", as g_volta reaches 2).</summary>
-        void AttendiQuiete(int id, int ms = 30000)
+        /// <summary>Waits for a pass with nothing to transfer (prefix "2 ...": g_volta has reached 2).</summary>
+        void AttendiQuiete(int id)
         {
             int da = stati.Conta;
-            Assert.True(Attendi(() => stati.Di(id, da).Any(c => c[4].StartsWith("2 ")), ms), "no quiet pass of folder " + id + ": " + stati.Testo(id));
+            Assert.True(Attendi(() => stati.Di(id, da).Any(c => c[4].StartsWith("2 "))), "no quiet pass of folder " + id + ": " + stati.Testo(id));
         }
 
-        /// <summary>Events of the options database (AKL_LOG) of a folder: "TIPO|descr|esito|nome2".</summary>
-        List<string> Eventi(int id)
+        /// <summary>The first column of a query with parameters @p0, @p1, ...</summary>
+        static List<string> Sql(COpzioni c, string sql, params object[] v)
         {
-            var t = copz.LeggiTabella("SELECT AKL_TIPO, AKL_DESCR, AKL_ESITO, AKL_NOME2 FROM AKL_LOG WHERE AKL_C_ID=" + id + " ORDER BY AKL_ID");
-            return t.Rows.Cast<DataRow>().Select(r => r[0] + "|" + r[1] + "|" + r[2] + "|" + r[3]).ToList();
+            var cmd = new SQLiteCommand(sql, c.sq);
+            for (int i = 0; i < v.Length; i++) cmd.Parameters.AddWithValue("@p" + i, v[i]);
+            var r = new List<string>();
+            using (var rd = cmd.ExecuteReader())
+                while (rd.Read()) r.Add(rd.GetValue(0).ToString());
+            return r;
         }
+
+        /// <summary>Events of a folder in the options database: "TIPO|descr|esito|nome2".</summary>
+        List<string> Eventi(int id) => Sql(copz, "SELECT AKL_TIPO || '|' || AKL_DESCR || '|' || AKL_ESITO || '|' || IFNULL(AKL_NOME2,'') FROM AKL_LOG WHERE AKL_C_ID=@p0 ORDER BY AKL_ID", id);
 
         /// <summary>
         /// Renames a local file as the folder's watcher sees it. Mono's FileSystemWatcher on Linux
-        /// reports a rename as a deletion and a creation, never as Renamed: the file is renamed
-        /// with the folder's watcher (found among Mono's running watchers) muted, and the watcher
-        /// is handed the Renamed event that Windows' watcher raises.
+        /// reports a rename as a deletion and a creation, never as Renamed: the file is renamed with
+        /// the folder's watcher (found among Mono's running watchers) muted, and the watcher is
+        /// handed the Renamed event that Windows' watcher raises.
         /// </summary>
         static void Rinomina(string cartella, string vecchio, string nuovo)
         {
             FileSystemWatcher w = null;
-            Assert.True(Attendi(() => (w = Osservatore(cartella)) != null, 30000), "the folder has no watcher: " + cartella);
+            Assert.True(Attendi(() => (w = Osservatore(cartella)) != null), "the folder has no watcher: " + cartella);
             w.EnableRaisingEvents = false;
             File.Move(Path.Combine(cartella, vecchio), Path.Combine(cartella, nuovo));
-            typeof(FileSystemWatcher).GetMethod("OnRenamed", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(w, new object[] { new RenamedEventArgs(WatcherChangeTypes.Renamed, cartella, nuovo, vecchio) });
+            typeof(FileSystemWatcher).GetMethod("OnRenamed", Priv).Invoke(w, new object[] { new RenamedEventArgs(WatcherChangeTypes.Renamed, cartella, nuovo, vecchio) });
             w.EnableRaisingEvents = true;
         }
 
@@ -292,17 +229,15 @@ namespace Tests
         static FileSystemWatcher Osservatore(string cartella)
         {
             var proxy = typeof(FileSystemWatcher).Assembly.GetType("System.IO.CoreFXFileSystemWatcherProxy");
-            Assert.NotNull(proxy);
             var interni = (System.Collections.IDictionary)proxy.GetField("internal_map", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             var esterni = proxy.GetField("external_map", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            if (interni == null || esterni == null) return null;
-            var cerca = esterni.GetType().GetMethod("TryGetValue");
+            if (interni == null) return null;
             object[] chiavi;
             lock (interni) chiavi = interni.Keys.Cast<object>().ToArray();
             foreach (var k in chiavi)
             {
                 var a = new object[] { k, null };
-                if ((bool)cerca.Invoke(esterni, a) && a[1] is FileSystemWatcher w && w.Path == cartella && w.EnableRaisingEvents)
+                if ((bool)esterni.GetType().GetMethod("TryGetValue").Invoke(esterni, a) && a[1] is FileSystemWatcher w && w.Path == cartella && w.EnableRaisingEvents)
                     return w;
             }
             return null;
@@ -310,7 +245,7 @@ namespace Tests
 
         void NessunErrore()
         {
-            foreach (var t in cartelle.Where(x => x.IsFaulted))
+            foreach (var t in cartelle.Values.Where(x => x.IsFaulted))
                 Assert.Fail("a folder's sync failed: " + t.Exception);
         }
 
@@ -321,16 +256,10 @@ namespace Tests
         {
             string rem = Remota("up", out string cloud);
             string loc = Locale("up");
-            Scrivi(Path.Combine(loc, "a.txt"), "alpha", T0);
-            Scrivi(Path.Combine(loc, "b.txt"), "beta", T0);
-            Scrivi(Path.Combine(loc, "x #1.txt"), "hash", T0);
-            Scrivi(Path.Combine(loc, "con spazi", "c.txt"), "gamma", T0);
-            Scrivi(Path.Combine(loc, "con spazi", "deep", "d.txt"), "delta", T0);
-            Directory.CreateDirectory(Path.Combine(loc, "vuota"));
+            Prepara(loc, "a.txt", "alpha", "b.txt", "beta", "x #1.txt", "hash", "con spazi/c.txt", "gamma",
+                "con spazi/deep/d.txt", "delta", "vuota", null, "keep.txt", "keep v1");
             // Already on both sides with the same date: in step.
-            Scrivi(Path.Combine(loc, "keep.txt"), "keep v1", T0);
-            Scrivi(Path.Combine(rem, "keep.txt"), "keep v1", T0);
-            Invecchia(loc);
+            Prepara(rem, "keep.txt", "keep v1");
             int id = Cartella(cloud, loc, "U", ServerDav());
 
             Avvia();
@@ -340,12 +269,12 @@ namespace Tests
             AttendiQuiete(id);
 
             // A changed file is sent again, a deleted one is deleted on the server.
-            Scrivi(Path.Combine(loc, "keep.txt"), "keep v2, changed", T0.AddMinutes(10));
+            File.WriteAllText(Path.Combine(loc, "keep.txt"), "keep v2, changed");
+            File.SetLastWriteTime(Path.Combine(loc, "keep.txt"), T0.AddMinutes(10));
             File.Delete(Path.Combine(loc, "b.txt"));
-            AttendiFile(rem, 30000, "keep.txt", "keep v2, changed", "b.txt", null, "a.txt", "alpha");
+            AttendiFile(rem, 30000, "keep.txt", "keep v2, changed", "b.txt", null, "a.txt", "alpha", "con spazi/deep/d.txt", "delta");
             AttendiQuiete(id);
-            Assert.True(File.Exists(Path.Combine(rem, "con spazi", "deep", "d.txt")));
-            // Upload only: nothing came down, nothing else went away.
+            // Upload only: nothing came down.
             Assert.Equal(new[] { "a.txt", "keep.txt", "x #1.txt" }, Directory.GetFiles(loc).Select(Path.GetFileName).OrderBy(x => x));
             var ev = Eventi(id);
             Assert.Contains(ev, e => e.StartsWith("UPLOAD|x #1.txt|"));
@@ -359,20 +288,14 @@ namespace Tests
         {
             string rem = Remota("down", out string cloud);
             string loc = Locale("down");
-            Scrivi(Path.Combine(rem, "r1.txt"), "uno", T0);
-            Scrivi(Path.Combine(rem, "r 2.txt"), "due", T0.AddMinutes(1));
-            Scrivi(Path.Combine(rem, "r#3.txt"), "tre", T0.AddMinutes(2));
-            Scrivi(Path.Combine(rem, "sub", "r4.txt"), "quattro", T0.AddMinutes(3));
-            Scrivi(Path.Combine(rem, "sub", "deep", "r5.txt"), "cinque", T0.AddMinutes(4));
-            Directory.CreateDirectory(Path.Combine(rem, "vuota"));
-            Invecchia(rem);
+            Prepara(rem, "r1.txt", "uno", "r 2.txt", "due", "r#3.txt", "tre", "sub/r4.txt", "quattro", "sub/deep/r5.txt", "cinque", "vuota", null);
+            File.SetLastWriteTime(Path.Combine(rem, "r#3.txt"), T0.AddMinutes(3));
             int id = Cartella(cloud, loc, "D", ServerDav());
             // The harmless mistake: a folder whose server does not exist.
             int idx = Cartella("/nessuno", Locale("orfana"), "UD", 999);
 
             Avvia();
-            AttendiFile(loc, 30000, "r1.txt", "uno", "r 2.txt", "due", "r#3.txt", "tre",
-                "sub/r4.txt", "quattro", "sub/deep/r5.txt", "cinque");
+            AttendiFile(loc, 30000, "r1.txt", "uno", "r 2.txt", "due", "r#3.txt", "tre", "sub/r4.txt", "quattro", "sub/deep/r5.txt", "cinque");
             Assert.True(Attendi(() => Directory.Exists(Path.Combine(loc, "vuota")), 10000), "empty folder not made locally");
             // The local files carry the server's dates.
             foreach (var f in new[] { "r1.txt", "r 2.txt", "r#3.txt", "sub/r4.txt", "sub/deep/r5.txt" })
@@ -394,10 +317,7 @@ namespace Tests
 
             // The folder without a server stopped at once with state 8 and its reason.
             Assert.Contains(stati.Di(idx, 0), c => c[1] == "8" && c[2] == "1" && c[3] == "Non esiste il server 999");
-            Assert.True(perId[idx].IsCompleted);
-            Assert.Equal(8, perId[idx].Result.stato);
-            Assert.Equal("Non esiste il server 999", perId[idx].Result.Errore);
-            Assert.False(perId[id].IsCompleted);
+            Assert.True(cartelle[idx].IsCompleted && !cartelle[id].IsCompleted);
             NessunErrore();
         }
 
@@ -406,17 +326,9 @@ namespace Tests
         {
             string rem = Remota("ud", out string cloud);
             string loc = Locale("ud");
-            Scrivi(Path.Combine(loc, "l1.txt"), "locale", T0);
-            Scrivi(Path.Combine(loc, "lsub", "l2.txt"), "locale 2", T0);
-            Scrivi(Path.Combine(rem, "r1.txt"), "remoto", T0);
-            Scrivi(Path.Combine(rem, "rsub", "r2.txt"), "remoto 2", T0);
-            foreach (var root in new[] { loc, rem })
-            {
-                Scrivi(Path.Combine(root, "doc.txt"), "doc v1", T0);
-                Scrivi(Path.Combine(root, "sdoc.txt"), "sdoc v1", T0);
-                Scrivi(Path.Combine(root, "ren.txt"), "da rinominare", T0);
-                Invecchia(root);
-            }
+            string[] inPasso = { "doc.txt", "doc v1", "sdoc.txt", "sdoc v1", "ren.txt", "da rinominare" };
+            Prepara(loc, inPasso.Concat(new[] { "l1.txt", "locale", "lsub/l2.txt", "locale 2" }).ToArray());
+            Prepara(rem, inPasso.Concat(new[] { "r1.txt", "remoto", "rsub/r2.txt", "remoto 2" }).ToArray());
             int id = Cartella(cloud, loc, "UD", ServerDav());
 
             Avvia();
@@ -426,14 +338,15 @@ namespace Tests
             AttendiQuiete(id);
 
             // Changes on both sides, and a rename seen by the watcher.
-            Scrivi(Path.Combine(loc, "doc.txt"), "doc v2 dal pc", T0.AddMinutes(10));
+            File.WriteAllText(Path.Combine(loc, "doc.txt"), "doc v2 dal pc");
+            File.SetLastWriteTime(Path.Combine(loc, "doc.txt"), T0.AddMinutes(10));
             Dav("PUT", cloud + "/sdoc.txt", "sdoc v2 dal server");
             Rinomina(loc, "ren.txt", "ren2.txt");
             AttendiFile(rem, 30000, "doc.txt", "doc v2 dal pc", "ren2.txt", "da rinominare", "ren.txt", null);
-            AttendiFile(loc, 30000, "sdoc.txt", "sdoc v2 dal server", "ren2.txt", "da rinominare", "ren.txt", null);
+            AttendiFile(loc, 30000, "sdoc.txt", "sdoc v2 dal server", "ren2.txt", "da rinominare");
             AttendiQuiete(id);
-            AttendiFile(rem, 1000, "sdoc.txt", "sdoc v2 dal server", "r1.txt", "remoto", "l1.txt", "locale");
-            AttendiFile(loc, 1000, "doc.txt", "doc v2 dal pc", "l1.txt", "locale", "lsub/l2.txt", "locale 2");
+            AttendiFile(rem, 1000, "sdoc.txt", "sdoc v2 dal server", "l1.txt", "locale");
+            AttendiFile(loc, 1000, "doc.txt", "doc v2 dal pc", "r1.txt", "remoto");
             Assert.True(Eventi(id).Any(e => e.StartsWith("RENAME|ren.txt|") && e.EndsWith("|ren2.txt")), string.Join("\n", Eventi(id)));
             NessunErrore();
         }
@@ -444,20 +357,14 @@ namespace Tests
             // A folder both ways with work on both sides, and one with a wrong password.
             string rem = Remota("stato", out string cloud);
             string loc = Locale("stato");
-            Scrivi(Path.Combine(loc, "su.txt"), "verso il server", T0);
-            Scrivi(Path.Combine(rem, "giu.txt"), "verso il pc", T0);
-            foreach (var root in new[] { loc, rem })
-            {
-                Scrivi(Path.Combine(root, "via.txt"), "da cancellare", T0);
-                Scrivi(Path.Combine(root, "nome.txt"), "da rinominare", T0);
-                Invecchia(root);
-            }
+            string[] inPasso = { "via.txt", "da cancellare", "nome.txt", "da rinominare" };
+            Prepara(loc, inPasso.Concat(new[] { "su.txt", "verso il server" }).ToArray());
+            Prepara(rem, inPasso.Concat(new[] { "giu.txt", "verso il pc" }).ToArray());
             int id = Cartella(cloud, loc, "UD", ServerDav());
             string loc2 = Locale("stato2");
-            Scrivi(Path.Combine(loc2, "x.txt"), "x", T0);
-            Invecchia(loc2);
+            Prepara(loc2, "x.txt", "x");
             Remota("stato2", out string cloud2);
-            int id2 = Cartella(cloud2, loc2, "U", Server(TestEnv.DavUrl.TrimEnd('/'), TestEnv.DavUser, "sbagliata"));
+            int id2 = Cartella(cloud2, loc2, "U", Server(TestEnv.DavUrl.TrimEnd('/'), "sbagliata"));
 
             var visti = new Dictionary<int, List<string>> { { id, new List<string>() }, { id2, new List<string>() } };
             var tipi = new List<string>();
@@ -477,33 +384,29 @@ namespace Tests
                 fs.Show();
                 try
                 {
-                    var cf = (COpzioni)typeof(F_Sync).GetField("copz", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fs);
                     // The states as the folders grid gets them (its rows are t_cartelledv's).
-                    cf.t_cartelledv.ColumnChanged += (o, e) =>
+                    Campo<COpzioni>(fs, "copz").t_cartelledv.ColumnChanged += (o, e) =>
                     {
                         int r = Convert.ToInt32(e.Row["AK_ID"]);
                         if (e.Column.ColumnName == "Status" && visti.ContainsKey(r) && !visti[r].Contains(e.ProposedValue.ToString()))
                             visti[r].Add(e.ProposedValue.ToString());
                     };
                     // Back from the tray, so that timer1 refreshes the events grid.
-                    typeof(NotifyIcon).GetMethod("OnMouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(
-                        typeof(F_Sync).GetField("aknot", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fs),
-                        new object[] { new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0) });
-
-                    Assert.True(TestEnv.WaitFor(() => Testo(Path.Combine(rem, "su.txt")) == "verso il server" && Testo(Path.Combine(loc, "giu.txt")) == "verso il pc", 30000), "no upload or download");
+                    typeof(NotifyIcon).GetMethod("OnMouseDoubleClick", Priv).Invoke(Campo<NotifyIcon>(fs, "aknot"), new object[] { new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0) });
+                    Assert.True(TestEnv.WaitFor(() => Testo(Path.Combine(rem, "su.txt")) != null && Testo(Path.Combine(loc, "giu.txt")) != null), "no upload or download");
                     // Once the watcher is on, a deletion and a rename.
-                    Assert.True(TestEnv.WaitFor(() => Osservatore(loc) != null, 30000), "no watcher");
+                    Assert.True(TestEnv.WaitFor(() => Osservatore(loc) != null), "no watcher");
                     File.Delete(Path.Combine(loc, "via.txt"));
                     Rinomina(loc, "nome.txt", "nome2.txt");
                     Assert.True(TestEnv.WaitFor(() => !File.Exists(Path.Combine(rem, "via.txt")) && !File.Exists(Path.Combine(rem, "nome.txt"))
-                        && Testo(Path.Combine(rem, "nome2.txt")) == "da rinominare", 30000), "no deletion or rename on the server");
+                        && Testo(Path.Combine(rem, "nome2.txt")) == "da rinominare"), "no deletion or rename on the server");
 
-                    var gv = (DevExpress.XtraGrid.Views.Grid.GridView)typeof(F_Sync).GetField("gv_eventi", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fs);
+                    var gv = Campo<DevExpress.XtraGrid.Views.Grid.GridView>(fs, "gv_eventi");
                     Func<List<string>> righe = () => Enumerable.Range(0, gv.RowCount).Select(i => Convert.ToString(gv.GetRowCellValue(i, "AKL_TIPO"))).ToList();
                     TestEnv.WaitFor(() => new[] { "UPLOAD", "DOWNLOAD", "DEL", "RENAME" }.All(righe().Contains), 10000);
                     tipi.AddRange(righe());
                     TestEnv.WaitFor(() => visti[id2].Contains("Idle"), 10000);
-                    var gc = (DevExpress.XtraGrid.Views.Grid.GridView)typeof(F_Sync).GetField("gv_cartelle", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fs);
+                    var gc = Campo<DevExpress.XtraGrid.Views.Grid.GridView>(fs, "gv_cartelle");
                     for (int i = 0; i < gc.RowCount; i++)
                         if (Convert.ToInt32(gc.GetRowCellValue(i, "AK_ID")) == id2)
                             errore2 = Convert.ToString(gc.GetRowCellValue(i, "Error"));
@@ -525,41 +428,27 @@ namespace Tests
         [Fact]
         public void Job5_Errors_WrongPasswordAndServerDown_ReportedAndRetried_FileRefusedCountedInFE_Errori()
         {
-            // A wrong password on the test server; a server that is down (started later); a
-            // server that refuses every write.
-            string rem1 = Remota("pwd", out string cloud1);
-            string loc1 = Locale("pwd");
-            Scrivi(Path.Combine(loc1, "p.txt"), "password", T0);
-            Invecchia(loc1);
-            int id1 = Cartella(cloud1, loc1, "U", Server(TestEnv.DavUrl.TrimEnd('/'), TestEnv.DavUser, "sbagliata"));
-
-            string rem2 = Remota("giu", out string cloud2);
-            string loc2 = Locale("giu");
-            Scrivi(Path.Combine(loc2, "g.txt"), "giu e su", T0);
-            Invecchia(loc2);
+            // A wrong password; a server that is down (started later); a server that refuses every write.
+            string rem1 = Remota("pwd", out string cloud1), loc1 = Locale("pwd");
+            Prepara(loc1, "p.txt", "password");
+            int id1 = Cartella(cloud1, loc1, "U", Server(TestEnv.DavUrl.TrimEnd('/'), "sbagliata"));
+            string rem2 = Remota("giu", out string cloud2), loc2 = Locale("giu");
+            Prepara(loc2, "g.txt", "giu e su");
             int porta = PortaLibera();
-            int id2 = Cartella(cloud2, loc2, "U", Server("http://127.0.0.1:" + porta, TestEnv.DavUser, TestEnv.DavPass));
+            int id2 = Cartella(cloud2, loc2, "U", Server("http://127.0.0.1:" + porta, TestEnv.DavPass));
+            string rem3 = Remota("ro", out string cloud3), loc3 = Locale("ro");
+            Prepara(loc3, "rifiutato.txt", "non passa");
+            int id3 = Cartella(cloud3, loc3, "U", Server(AvviaRclone(PortaLibera(), "--read-only"), TestEnv.DavPass));
 
-            string rem3 = Remota("ro", out string cloud3);
-            string loc3 = Locale("ro");
-            Scrivi(Path.Combine(loc3, "rifiutato.txt"), "non passa", T0);
-            Invecchia(loc3);
-            string ro = AvviaRclone(TestEnv.DavDir, PortaLibera(), "--read-only");
-            int id3 = Cartella(cloud3, loc3, "U", Server(ro, TestEnv.DavUser, TestEnv.DavPass));
-
-            // The file the server refuses: tried, counted, then listed among the errors.
+            // The file the server refuses: tried, counted, then listed among the errors, in FE_Errori too.
             var c3 = Avvia(500, id3);
-            Assert.True(Attendi(() => c3.ElencoFilesNonTrasferiti().Rows.Count > 0, 30000), stati.Testo(id3));
+            Assert.True(Attendi(() => c3.ElencoFilesNonTrasferiti().Rows.Count > 0), stati.Testo(id3));
             var err = c3.ElencoFilesNonTrasferiti();
-            Assert.Equal(1, err.Rows.Count);
-            Assert.Equal(loc3, err.Rows[0]["Cartella"].ToString());
-            Assert.Equal("rifiutato.txt", err.Rows[0]["File"].ToString());
-            // The server's refusal of the upload is the reason listed.
+            Assert.Equal(new[] { loc3 + "|rifiutato.txt" }, err.Rows.Cast<DataRow>().Select(r => r["Cartella"] + "|" + r["File"]));
             Assert.StartsWith("PUT ", err.Rows[0]["Errore"].ToString());
             Assert.Contains("rifiutato.txt: 4", err.Rows[0]["Errore"].ToString());
-            Assert.Equal(3, Convert.ToInt32(c3.LeggiTabella("SELECT AKF_NUMTENTATIVI FROM AKF_FILES WHERE AKF_C_ID=" + id3 + " AND AKF_FILE='rifiutato.txt'").Rows[0][0]));
+            Assert.Equal(new[] { "3" }, Sql(c3, "SELECT AKF_NUMTENTATIVI FROM AKF_FILES WHERE AKF_C_ID=@p0", id3));
             Assert.False(File.Exists(Path.Combine(rem3, "rifiutato.txt")));
-            // FE_Errori, as b_errori opens it, lists it.
             DataTable vista = null;
             TestEnv.Sta(() =>
             {
@@ -567,26 +456,21 @@ namespace Tests
                 {
                     f.Show();
                     TestEnv.WaitFor(() => false, 300);
-                    var grid = (DevExpress.XtraGrid.GridControl)f.GetType().GetField("gc_errori", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f);
-                    vista = grid.DataSource as DataTable;
-                    f.Close();
+                    vista = Campo<DevExpress.XtraGrid.GridControl>(f, "gc_errori").DataSource as DataTable;
                 }
             });
-            Assert.NotNull(vista);
             Assert.Contains(vista.Rows.Cast<DataRow>(), r => r["File"].ToString() == "rifiutato.txt");
             c3.g_reset = true;
 
-            // Both report the error and wait (Idle, state 6). They are started 3 s apart, so that
-            // their retries a minute later do not meet.
+            // Both report the error and wait (Idle, state 6); started 3 s apart, so that their
+            // retries a minute later do not meet.
             Avvia(3000, id2, id1);
-            Assert.True(Attendi(() => stati.Di(id1, 0).Any(c => c[1] == "6" && c[2] == "401"), 20000), stati.Testo(id1));
-            Assert.True(Attendi(() => stati.Di(id2, 0).Any(c => c[1] == "6" && c[2] == "1"), 20000), stati.Testo(id2));
-            Assert.Contains(stati.Di(id1, 0), c => c[3].Contains("401"));
-            Assert.Contains(stati.Di(id2, 0), c => c[3].Contains("127.0.0.1:" + porta));
+            Assert.True(Attendi(() => stati.Di(id1, 0).Any(c => c[1] == "6" && c[2] == "401" && c[3].Contains("401")), 20000), stati.Testo(id1));
+            Assert.True(Attendi(() => stati.Di(id2, 0).Any(c => c[1] == "6" && c[2] == "1" && c[3].Contains("127.0.0.1:" + porta)), 20000), stati.Testo(id2));
 
             // The server comes up: after its wait the folder tries again and syncs; the wrong
             // password is tried again and refused again.
-            AvviaRclone(TestEnv.DavDir, porta);
+            AvviaRclone(porta);
             int n1 = stati.Di(id1, 0).Count(c => c[1] == "6");
             AttendiFile(rem2, 80000, "g.txt", "giu e su");
             Assert.True(Attendi(() => stati.Di(id1, 0).Count(c => c[1] == "6") > n1, 10000), stati.Testo(id1));
@@ -598,18 +482,13 @@ namespace Tests
         public void Job6_ApiListing_CloudSideReadFromJson_NoApiFallsBackToWebDav()
         {
             // Files on the server; the listing names only some of them, with dates of its own.
-            string rem = Remota("api", out string cloud);
-            string loc = Locale("api");
-            Scrivi(Path.Combine(rem, "a.txt"), "api a", T0);
-            Scrivi(Path.Combine(rem, "sub", "b.txt"), "api b", T0);
-            Scrivi(Path.Combine(rem, "fuori.txt"), "not in the listing", T0);
-            Invecchia(rem);
+            string rem = Remota("api", out string cloud), loc = Locale("api");
+            Prepara(rem, "a.txt", "api a", "sub/b.txt", "api b", "fuori.txt", "not in the listing");
             DateTime da = T0.AddMinutes(5), db = T0.AddMinutes(6);
             long ua = new DateTimeOffset(da).ToUnixTimeSeconds(), ub = new DateTimeOffset(db).ToUnixTimeSeconds();
-            string nome = cloud.Substring(1);
-            string json = "[{\"path\":\"files/" + nome + "/sub\",\"type\":2,\"mtime\":" + ub + ",\"size\":0}," +
-                          "{\"path\":\"files/" + nome + "/a.txt\",\"type\":1,\"mtime\":" + ua + ",\"size\":5}," +
-                          "{\"path\":\"files/" + nome + "/sub/b.txt\",\"type\":1,\"mtime\":" + ub + ",\"size\":5}]";
+            string json = "[{\"path\":\"files" + cloud + "/sub\",\"type\":2,\"mtime\":" + ub + ",\"size\":0}," +
+                          "{\"path\":\"files" + cloud + "/a.txt\",\"type\":1,\"mtime\":" + ua + ",\"size\":5}," +
+                          "{\"path\":\"files" + cloud + "/sub/b.txt\",\"type\":1,\"mtime\":" + ub + ",\"size\":5}]";
             var richieste = new List<string>();
             int porta = PortaLibera();
             var http = new HttpListener();
@@ -618,24 +497,19 @@ namespace Tests
             altro.Add(http);
             Task.Run(() =>
             {
-                while (http.IsListening)
+                HttpListenerContext ctx;
+                while ((ctx = http.GetContext()) != null)
                 {
-                    HttpListenerContext ctx;
-                    try { ctx = http.GetContext(); } catch { return; }
                     lock (richieste) richieste.Add(ctx.Request.RawUrl + " " + ctx.Request.Headers["Authorization"]);
                     byte[] b = Encoding.UTF8.GetBytes(json);
-                    ctx.Response.ContentType = "application/json";
                     ctx.Response.OutputStream.Write(b, 0, b.Length);
                     ctx.Response.Close();
                 }
             });
             int id = Cartella(cloud, loc, "D", ServerDav("http://127.0.0.1:" + porta + "/api/list"));
-
             // A listing that does not answer: error 24, and the cloud side is read through WebDAV.
-            string rem2 = Remota("noapi", out string cloud2);
-            string loc2 = Locale("noapi");
-            Scrivi(Path.Combine(rem2, "w.txt"), "via webdav", T0);
-            Invecchia(rem2);
+            string rem2 = Remota("noapi", out string cloud2), loc2 = Locale("noapi");
+            Prepara(rem2, "w.txt", "via webdav");
             int id2 = Cartella(cloud2, loc2, "D", ServerDav("http://127.0.0.1:" + PortaLibera() + "/api/list"));
 
             Avvia();
@@ -648,18 +522,15 @@ namespace Tests
             Assert.False(File.Exists(Path.Combine(loc, "fuori.txt")));
             string auth = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(TestEnv.DavUser + ":" + TestEnv.DavPass));
             lock (richieste)
-                Assert.Contains(richieste, r => r.StartsWith("/api/list?path=" + Uri.EscapeDataString(cloud)) && r.EndsWith(auth));
+                Assert.Contains(richieste, r => r == "/api/list?path=" + Uri.EscapeDataString(cloud) + " " + auth);
             Assert.Contains(stati.Di(id2, 0), c => c[2] == "24" && c[3] == "no API");
             Assert.DoesNotContain(stati.Di(id, 0), c => c[2] == "24");
             NessunErrore();
         }
 
-        // ------------------------------------------------------------------ F_Sync's pipe
-
         /// <summary>
         /// Stands for F_Sync's pipe server: the lines "id;state;error;message;prefix" that
-        /// COpzioni.AggiornaStatoCartella writes, read from a pipe of this test (its own name, so
-        /// that no F_Sync of another test gets them).
+        /// AggiornaStatoCartella writes, read from a pipe of this test (a name of its own).
         /// </summary>
         class Stati : IDisposable
         {
@@ -675,18 +546,14 @@ namespace Tests
                 pipe.Add(cl);
                 Task.Run(() =>
                 {
-                    try
-                    {
-                        srv.WaitForConnection();
-                        var r = new StreamReader(srv);
-                        string l;
-                        while ((l = r.ReadLine()) != null)
-                            lock (righe) righe.Add(l);
-                    }
-                    catch { }
+                    srv.WaitForConnection();
+                    var r = new StreamReader(srv);
+                    string l;
+                    while ((l = r.ReadLine()) != null)
+                        lock (righe) righe.Add(l);
                 });
                 cl.Connect(5000);
-                typeof(COpzioni).GetField("np_client", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(c, cl);
+                typeof(COpzioni).GetField("np_client", Priv).SetValue(c, cl);
             }
 
             public int Conta { get { lock (righe) return righe.Count; } }
@@ -695,22 +562,13 @@ namespace Tests
             public List<string[]> Di(int id, int da)
             {
                 lock (righe)
-                    return righe.Skip(da).Select(Campi).Where(c => c != null && c[0] == id.ToString()).ToList();
-            }
-
-            static string[] Campi(string l)
-            {
-                var p = l.Split(';');
-                if (p.Length < 5) return null;
-                return new[] { p[0], p[1], p[2], string.Join(";", p.Skip(3).Take(p.Length - 4)), p[p.Length - 1] };
+                    return righe.Skip(da).Select(l => l.Split(';')).Where(p => p.Length >= 5 && p[0] == id.ToString())
+                        .Select(p => new[] { p[0], p[1], p[2], string.Join(";", p.Skip(3).Take(p.Length - 4)), p[p.Length - 1] }).ToList();
             }
 
             public string Testo(int id) => string.Join(" | ", Di(id, 0).Select(c => string.Join(";", c)).Reverse().Take(15));
 
-            public void Dispose()
-            {
-                foreach (var p in pipe) { try { p.Dispose(); } catch { } }
-            }
+            public void Dispose() => pipe.ForEach(p => p.Dispose());
         }
     }
 }

@@ -2074,7 +2074,8 @@ namespace EldaTo
             int ndone = 0;
             int cnt = 0;
             // The flag is static, so while it is true no CCartella instance starts another SyncNow
-            // through the guarded call sites. It is cleared only at the end of this method.
+            // through the guarded call sites. It is cleared at the end of this method, or by
+            // Sincronizza when the pass fails.
             SetSharedVariable(true);
             dv.RowFilter = "AKT_C_ID="+id_cart.ToString()+" AND AKT_FATTO='N'";
             if (dv.Count > 0)
@@ -2616,7 +2617,7 @@ namespace EldaTo
             a_tr.Update(tc_trasf);
             tc_trasf.Rows.Clear();
             a_tr.Fill(tc_trasf);
-            // The shared flag is released only here, after the final write and reload.
+            // The shared flag is released here, after the final write and reload.
             SetSharedVariable(false);
 			return true;
         }
