@@ -188,11 +188,11 @@ namespace Tests
             Assert.True(diff() == "", "in " + root + " still different: " + diff());
         }
 
-        /// <summary>Waits for a pass with nothing to transfer (prefix "2 ...": g_volta has reached 2).</summary>
+        /// <summary>Waits for a pass with nothing to transfer (state "2 ...": g_volta has reached 2).</summary>
         void AttendiQuiete(int id)
         {
             int da = stati.Conta;
-            Assert.True(Attendi(() => stati.Di(id, da).Any(c => c[4].StartsWith("2 "))), "no quiet pass of folder " + id + ": " + stati.Testo(id));
+            Assert.True(Attendi(() => stati.Di(id, da).Any(c => c[1].StartsWith("2 "))), "no quiet pass of folder " + id + ": " + stati.Testo(id));
         }
 
         /// <summary>The first column of a query with parameters @p0, @p1, ...</summary>
@@ -384,7 +384,8 @@ namespace Tests
                 fs.Show();
                 try
                 {
-                    // The states as the folders grid gets them (its rows are t_cartelledv's).
+                    // The states as the folders grid shows them (its rows are t_cartelledv's), as
+                    // the folder names them: "<pass> Connesso", "<pass> Sync <to do>", ...
                     Campo<COpzioni>(fs, "copz").t_cartelledv.ColumnChanged += (o, e) =>
                     {
                         int r = Convert.ToInt32(e.Row["AK_ID"]);
@@ -405,7 +406,7 @@ namespace Tests
                     Func<List<string>> righe = () => Enumerable.Range(0, gv.RowCount).Select(i => Convert.ToString(gv.GetRowCellValue(i, "AKL_TIPO"))).ToList();
                     TestEnv.WaitFor(() => new[] { "UPLOAD", "DOWNLOAD", "DEL", "RENAME" }.All(righe().Contains), 10000);
                     tipi.AddRange(righe());
-                    TestEnv.WaitFor(() => visti[id2].Contains("Idle"), 10000);
+                    TestEnv.WaitFor(() => visti[id2].Any(v => v.EndsWith(" Idle")), 10000);
                     var gc = Campo<DevExpress.XtraGrid.Views.Grid.GridView>(fs, "gv_cartelle");
                     for (int i = 0; i < gc.RowCount; i++)
                         if (Convert.ToInt32(gc.GetRowCellValue(i, "AK_ID")) == id2)
@@ -418,8 +419,8 @@ namespace Tests
                     si.Stop();
                 }
             });
-            Assert.True(new[] { "Connected", "Analyzing", "Sync" }.All(visti[id].Contains), "states shown: " + string.Join(", ", visti[id]));
-            Assert.Contains("Idle", visti[id2]);
+            Assert.True(new[] { " Connesso", " Analisi", " Sync " }.All(k => visti[id].Any(v => v.Contains(k))), "states shown: " + string.Join(", ", visti[id]));
+            Assert.Contains(visti[id2], v => v.EndsWith(" Idle"));
             Assert.Equal("401", errore2);
             foreach (var t in new[] { "UPLOAD", "DOWNLOAD", "DEL", "RENAME" })
                 Assert.Contains(t, tipi);
@@ -462,18 +463,18 @@ namespace Tests
             Assert.Contains(vista.Rows.Cast<DataRow>(), r => r["File"].ToString() == "rifiutato.txt");
             c3.g_reset = true;
 
-            // Both report the error and wait (Idle, state 6); started 3 s apart, so that their
+            // Both report the error and wait (Idle); started 3 s apart, so that their
             // retries a minute later do not meet.
             Avvia(3000, id2, id1);
-            Assert.True(Attendi(() => stati.Di(id1, 0).Any(c => c[1] == "6" && c[2] == "401" && c[3].Contains("401")), 20000), stati.Testo(id1));
-            Assert.True(Attendi(() => stati.Di(id2, 0).Any(c => c[1] == "6" && c[2] == "1" && c[3].Contains("127.0.0.1:" + porta)), 20000), stati.Testo(id2));
+            Assert.True(Attendi(() => stati.Di(id1, 0).Any(c => c[1].EndsWith(" Idle") && c[2] == "401" && c[3].Contains("401")), 20000), stati.Testo(id1));
+            Assert.True(Attendi(() => stati.Di(id2, 0).Any(c => c[1].EndsWith(" Idle") && c[2] == "1" && c[3].Contains("127.0.0.1:" + porta)), 20000), stati.Testo(id2));
 
             // The server comes up: after its wait the folder tries again and syncs; the wrong
             // password is tried again and refused again.
             AvviaRclone(porta);
-            int n1 = stati.Di(id1, 0).Count(c => c[1] == "6");
+            int n1 = stati.Di(id1, 0).Count(c => c[1].EndsWith(" Idle"));
             AttendiFile(rem2, 80000, "g.txt", "giu e su");
-            Assert.True(Attendi(() => stati.Di(id1, 0).Count(c => c[1] == "6") > n1, 10000), stati.Testo(id1));
+            Assert.True(Attendi(() => stati.Di(id1, 0).Count(c => c[1].EndsWith(" Idle")) > n1, 10000), stati.Testo(id1));
             Assert.False(File.Exists(Path.Combine(rem1, "p.txt")));
             NessunErrore();
         }
@@ -529,7 +530,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// Stands for F_Sync's pipe server: the lines "id;state;error;message;prefix" that
+        /// Stands for F_Sync's pipe server: the lines "id;state;error;message" that
         /// AggiornaStatoCartella writes, read from a pipe of this test (a name of its own).
         /// </summary>
         class Stati : IDisposable
@@ -558,12 +559,11 @@ namespace Tests
 
             public int Conta { get { lock (righe) return righe.Count; } }
 
-            /// <summary>The lines of a folder from index da on: id, state, error, message, prefix.</summary>
+            /// <summary>The lines of a folder from index da on: id, state, error, message.</summary>
             public List<string[]> Di(int id, int da)
             {
                 lock (righe)
-                    return righe.Skip(da).Select(l => l.Split(';')).Where(p => p.Length >= 5 && p[0] == id.ToString())
-                        .Select(p => new[] { p[0], p[1], p[2], string.Join(";", p.Skip(3).Take(p.Length - 4)), p[p.Length - 1] }).ToList();
+                    return righe.Skip(da).Select(l => l.Split(new[] { ';' }, 4)).Where(p => p.Length == 4 && p[0] == id.ToString()).ToList();
             }
 
             public string Testo(int id) => string.Join(" | ", Di(id, 0).Select(c => string.Join(";", c)).Reverse().Take(15));

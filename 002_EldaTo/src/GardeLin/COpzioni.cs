@@ -1705,9 +1705,8 @@ namespace GardeLin
         }
 
         /// <summary>
-        /// Sends "id;state;error;msg;prefix" to the pipe when it can: F_Sync shows the state by its
-        /// number, and the prefix (pass and phase) follows. If the pipe fails, the status is written
-        /// into the folder row instead.
+        /// Sends "id;state;error;msg" to the pipe when it can. A non-empty prefix replaces the
+        /// state number. If the pipe fails, the status is written into the folder row instead.
         /// </summary>
         public void AggiornaStatoCartella(int idc, int stato, int errore, string msg, string prefix)
         {
@@ -1722,7 +1721,12 @@ namespace GardeLin
 
                 StreamWriter sw = new StreamWriter(np_client);
                 string s = stato.ToString();
-                sw.WriteLine(idc.ToString() + ";" + s + ";" + errore.ToString() + ";" + msg + ";" + prefix);
+                if (prefix != "")
+                {
+                    s = prefix;
+                }
+
+                sw.WriteLine(idc.ToString() + ";" + s + ";" + errore.ToString() + ";" + msg);
                 sw.Flush();
             }
             catch (Exception ex)
