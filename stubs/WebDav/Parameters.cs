@@ -48,15 +48,12 @@ namespace WebDav
     public class PutFileParameters
     {
         public IReadOnlyCollection<KeyValuePair<string, string>> Headers { get; set; } = new KeyValuePair<string, string>[0];
-        public string ContentType { get; set; } = "application/octet-stream";
     }
 
     /// <summary>Parameters of Proppatch.</summary>
     public class ProppatchParameters
     {
         public IDictionary<XName, string> PropertiesToSet { get; set; } = new Dictionary<XName, string>();
-        public IReadOnlyCollection<XName> PropertiesToRemove { get; set; } = new XName[0];
         public IReadOnlyCollection<NamespaceAttr> Namespaces { get; set; } = new NamespaceAttr[0];
-        public IReadOnlyCollection<KeyValuePair<string, string>> Headers { get; set; } = new KeyValuePair<string, string>[0];
     }
 }

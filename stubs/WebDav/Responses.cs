@@ -64,7 +64,6 @@ namespace WebDav
     /// <summary>An active lock reported in lockdiscovery.</summary>
     public class ActiveLock
     {
-        public string LockToken { get; internal set; }
     }
 
     /// <summary>A property and its value (the element's text).</summary>

@@ -37,7 +37,6 @@ namespace WebDav
 
         public Task<PropfindResponse> Propfind(string requestUri) => Propfind(ToUri(requestUri), new PropfindParameters());
         public Task<PropfindResponse> Propfind(string requestUri, PropfindParameters parameters) => Propfind(ToUri(requestUri), parameters);
-        public Task<PropfindResponse> Propfind(Uri requestUri) => Propfind(requestUri, new PropfindParameters());
 
         public async Task<PropfindResponse> Propfind(Uri requestUri, PropfindParameters parameters)
         {
@@ -69,20 +68,14 @@ namespace WebDav
             }
         }
 
-        public Task<ProppatchResponse> Proppatch(string requestUri, ProppatchParameters parameters) => Proppatch(ToUri(requestUri), parameters);
-
         public async Task<ProppatchResponse> Proppatch(Uri requestUri, ProppatchParameters parameters)
         {
             parameters = parameters ?? new ProppatchParameters();
             var body = new XElement(D + "propertyupdate", new XAttribute(XNamespace.Xmlns + "D", D.NamespaceName));
             AddNamespaces(body, parameters.Namespaces);
-            if (parameters.PropertiesToSet != null && parameters.PropertiesToSet.Count > 0)
-                body.Add(new XElement(D + "set", new XElement(D + "prop",
-                    parameters.PropertiesToSet.Select(kv => new XElement(kv.Key, kv.Value)))));
-            if (parameters.PropertiesToRemove != null && parameters.PropertiesToRemove.Count > 0)
-                body.Add(new XElement(D + "remove", new XElement(D + "prop",
-                    parameters.PropertiesToRemove.Select(n => new XElement(n)))));
-            using (var resp = await Send("PROPPATCH", requestUri, parameters.Headers, XmlContent(body)).ConfigureAwait(false))
+            body.Add(new XElement(D + "set", new XElement(D + "prop",
+                (parameters.PropertiesToSet ?? new Dictionary<XName, string>()).Select(kv => new XElement(kv.Key, kv.Value)))));
+            using (var resp = await Send("PROPPATCH", requestUri, null, XmlContent(body)).ConfigureAwait(false))
             {
                 var statuses = new List<WebDavPropertyStatus>();
                 if ((int)resp.StatusCode == 207)
@@ -96,14 +89,13 @@ namespace WebDav
             }
         }
 
-        public Task<WebDavResponse> PutFile(string requestUri, Stream stream) => PutFile(ToUri(requestUri), stream, new PutFileParameters());
         public Task<WebDavResponse> PutFile(string requestUri, Stream stream, PutFileParameters parameters) => PutFile(ToUri(requestUri), stream, parameters);
 
         public async Task<WebDavResponse> PutFile(Uri requestUri, Stream stream, PutFileParameters parameters)
         {
             parameters = parameters ?? new PutFileParameters();
             var content = new StreamContent(stream);
-            content.Headers.ContentType = MediaTypeHeaderValue.Parse(parameters.ContentType ?? "application/octet-stream");
+            content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
             using (var resp = await Send("PUT", requestUri, parameters.Headers, content).ConfigureAwait(false))
                 return new WebDavResponse((int)resp.StatusCode, resp.ReasonPhrase);
         }
@@ -126,25 +118,21 @@ namespace WebDav
                 return new WebDavResponse((int)resp.StatusCode, resp.ReasonPhrase);
         }
 
-        public Task<WebDavResponse> Mkcol(string requestUri) => Mkcol(ToUri(requestUri));
-
-        public async Task<WebDavResponse> Mkcol(Uri requestUri)
+        public async Task<WebDavResponse> Mkcol(string requestUri)
         {
-            using (var resp = await Send("MKCOL", requestUri, null, null).ConfigureAwait(false))
+            using (var resp = await Send("MKCOL", ToUri(requestUri), null, null).ConfigureAwait(false))
                 return new WebDavResponse((int)resp.StatusCode, resp.ReasonPhrase);
         }
 
         /// <summary>MOVE with Overwrite: T; the destination goes resolved and escaped in the Destination header.</summary>
-        public Task<WebDavResponse> Move(string sourceUri, string destUri) => Move(ToUri(sourceUri), ToUri(destUri));
-
-        public async Task<WebDavResponse> Move(Uri sourceUri, Uri destUri)
+        public async Task<WebDavResponse> Move(string sourceUri, string destUri)
         {
             var headers = new[]
             {
-                new KeyValuePair<string, string>("Destination", Resolve(destUri).AbsoluteUri),
+                new KeyValuePair<string, string>("Destination", Resolve(ToUri(destUri)).AbsoluteUri),
                 new KeyValuePair<string, string>("Overwrite", "T")
             };
-            using (var resp = await Send("MOVE", sourceUri, headers, null).ConfigureAwait(false))
+            using (var resp = await Send("MOVE", ToUri(sourceUri), headers, null).ConfigureAwait(false))
                 return new WebDavResponse((int)resp.StatusCode, resp.ReasonPhrase);
         }
 
@@ -257,8 +245,7 @@ namespace WebDav
                         case "getetag": res.ETag = v; break;
                         case "ishidden": res.IsHidden = v == "1" || v.Equals("true", StringComparison.OrdinalIgnoreCase); break;
                         case "lockdiscovery":
-                            foreach (var al in e.Elements(D + "activelock"))
-                                locks.Add(new ActiveLock { LockToken = al.Element(D + "locktoken")?.Element(D + "href")?.Value });
+                            locks.AddRange(e.Elements(D + "activelock").Select(al => new ActiveLock()));
                             break;
                     }
                 }
