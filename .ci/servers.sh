@@ -18,7 +18,7 @@ nohup python3 -m http.server 80 --bind 127.0.0.1 --directory "$SRV/ftp/files" \
 
 id mitevex >/dev/null 2>&1 || useradd -M -d "$SRV/ftphome" -s /bin/bash mitevex
 echo 'mitevex:mitevex' | chpasswd
-usermod -d "$SRV/ftphome" mitevex 2>/dev/null || true
+usermod -d "$SRV/ftphome" mitevex >/dev/null 2>&1 || true
 chmod -R a+rwX "$SRV"
 mkdir -p /var/run/vsftpd/empty
 cat > "$SRV/vsftpd.conf" <<CONF
