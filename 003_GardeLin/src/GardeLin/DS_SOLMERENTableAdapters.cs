@@ -40,7 +40,7 @@ namespace GardeLin.DS_SOLMERENTableAdapters
             get
             {
                 if (_adapter == null)
-                    InitAdapter();
+                    _adapter = Adattatori.Crea("AK_INSTALLAZIONI", "AK_ID", Cols, TypeOf, SelectAll, Connection);
                 return _adapter;
             }
         }
@@ -56,30 +56,6 @@ namespace GardeLin.DS_SOLMERENTableAdapters
                 case "AK_DBVER": return SqlDbType.Int;
                 default: return SqlDbType.NVarChar;
             }
-        }
-
-        private void InitAdapter()
-        {
-            _adapter = new SqlDataAdapter();
-            var tm = new System.Data.Common.DataTableMapping { SourceTable = "Table", DataSetTable = "AK_INSTALLAZIONI" };
-            tm.ColumnMappings.Add("AK_ID", "AK_ID");
-            foreach (var c in Cols)
-                tm.ColumnMappings.Add(c, c);
-            _adapter.TableMappings.Add(tm);
-
-            _adapter.DeleteCommand = new SqlCommand("DELETE FROM dbo.AK_INSTALLAZIONI WHERE AK_ID = @Original_AK_ID", Connection);
-            _adapter.DeleteCommand.Parameters.Add(new SqlParameter("@Original_AK_ID", SqlDbType.Int, 0, ParameterDirection.Input, false, 0, 0, "AK_ID", DataRowVersion.Original, null));
-
-            _adapter.InsertCommand = new SqlCommand("INSERT INTO dbo.AK_INSTALLAZIONI (" + string.Join(", ", Cols) + ") VALUES (@" + string.Join(", @", Cols) + "); "
-                + SelectAll + " WHERE AK_ID = SCOPE_IDENTITY()", Connection);
-            foreach (var c in Cols)
-                _adapter.InsertCommand.Parameters.Add(new SqlParameter("@" + c, TypeOf(c), 0, ParameterDirection.Input, true, 0, 0, c, DataRowVersion.Current, null));
-
-            _adapter.UpdateCommand = new SqlCommand("UPDATE dbo.AK_INSTALLAZIONI SET " + string.Join(", ", Array.ConvertAll(Cols, c => c + " = @" + c))
-                + " WHERE AK_ID = @Original_AK_ID; " + SelectAll + " WHERE AK_ID = @Original_AK_ID", Connection);
-            foreach (var c in Cols)
-                _adapter.UpdateCommand.Parameters.Add(new SqlParameter("@" + c, TypeOf(c), 0, ParameterDirection.Input, true, 0, 0, c, DataRowVersion.Current, null));
-            _adapter.UpdateCommand.Parameters.Add(new SqlParameter("@Original_AK_ID", SqlDbType.Int, 0, ParameterDirection.Input, false, 0, 0, "AK_ID", DataRowVersion.Original, null));
         }
 
         private int FillWith(DS_SOLMEREN.AK_INSTALLAZIONIDataTable dataTable, SqlCommand cmd)
@@ -177,25 +153,7 @@ namespace GardeLin.DS_SOLMERENTableAdapters
             get
             {
                 if (_adapter == null)
-                {
-                    _adapter = new SqlDataAdapter();
-                    var tm = new System.Data.Common.DataTableMapping { SourceTable = "Table", DataSetTable = "AKT_TICKETS" };
-                    tm.ColumnMappings.Add("AKT_ID", "AKT_ID");
-                    foreach (var c in Cols)
-                        tm.ColumnMappings.Add(c, c);
-                    _adapter.TableMappings.Add(tm);
-                    _adapter.DeleteCommand = new SqlCommand("DELETE FROM dbo.AKT_TICKETS WHERE AKT_ID = @Original_AKT_ID", Connection);
-                    _adapter.DeleteCommand.Parameters.Add(new SqlParameter("@Original_AKT_ID", SqlDbType.Int, 0, ParameterDirection.Input, false, 0, 0, "AKT_ID", DataRowVersion.Original, null));
-                    _adapter.InsertCommand = new SqlCommand("INSERT INTO dbo.AKT_TICKETS (" + string.Join(", ", Cols) + ") VALUES (@" + string.Join(", @", Cols) + "); "
-                        + SelectAll + " WHERE AKT_ID = SCOPE_IDENTITY()", Connection);
-                    foreach (var c in Cols)
-                        _adapter.InsertCommand.Parameters.Add(new SqlParameter("@" + c, TypeOf(c), 0, ParameterDirection.Input, true, 0, 0, c, DataRowVersion.Current, null));
-                    _adapter.UpdateCommand = new SqlCommand("UPDATE dbo.AKT_TICKETS SET " + string.Join(", ", Array.ConvertAll(Cols, c => c + " = @" + c))
-                        + " WHERE AKT_ID = @Original_AKT_ID; " + SelectAll + " WHERE AKT_ID = @Original_AKT_ID", Connection);
-                    foreach (var c in Cols)
-                        _adapter.UpdateCommand.Parameters.Add(new SqlParameter("@" + c, TypeOf(c), 0, ParameterDirection.Input, true, 0, 0, c, DataRowVersion.Current, null));
-                    _adapter.UpdateCommand.Parameters.Add(new SqlParameter("@Original_AKT_ID", SqlDbType.Int, 0, ParameterDirection.Input, false, 0, 0, "AKT_ID", DataRowVersion.Original, null));
-                }
+                    _adapter = Adattatori.Crea("AKT_TICKETS", "AKT_ID", Cols, TypeOf, SelectAll, Connection);
                 return _adapter;
             }
         }
@@ -219,6 +177,38 @@ namespace GardeLin.DS_SOLMERENTableAdapters
         public virtual int Update(DS_SOLMEREN dataSet) => Adapter.Update(dataSet, "AKT_TICKETS");
 
         public virtual int Update(DataRow[] dataRows) => Adapter.Update(dataRows);
+    }
+
+    /// <summary>
+    /// The data adapter of one table of the licence database: its columns mapped by name, and
+    /// insert, update and delete commands by the table's identity key.
+    /// </summary>
+    internal static class Adattatori
+    {
+        internal static SqlDataAdapter Crea(string table, string key, string[] cols, Func<string, SqlDbType> typeOf, string selectAll, SqlConnection conn)
+        {
+            var adapter = new SqlDataAdapter();
+            var tm = new System.Data.Common.DataTableMapping { SourceTable = "Table", DataSetTable = table };
+            tm.ColumnMappings.Add(key, key);
+            foreach (var c in cols)
+                tm.ColumnMappings.Add(c, c);
+            adapter.TableMappings.Add(tm);
+
+            adapter.DeleteCommand = new SqlCommand("DELETE FROM dbo." + table + " WHERE " + key + " = @Original_" + key, conn);
+            adapter.DeleteCommand.Parameters.Add(new SqlParameter("@Original_" + key, SqlDbType.Int, 0, ParameterDirection.Input, false, 0, 0, key, DataRowVersion.Original, null));
+
+            adapter.InsertCommand = new SqlCommand("INSERT INTO dbo." + table + " (" + string.Join(", ", cols) + ") VALUES (@" + string.Join(", @", cols) + "); "
+                + selectAll + " WHERE " + key + " = SCOPE_IDENTITY()", conn);
+            foreach (var c in cols)
+                adapter.InsertCommand.Parameters.Add(new SqlParameter("@" + c, typeOf(c), 0, ParameterDirection.Input, true, 0, 0, c, DataRowVersion.Current, null));
+
+            adapter.UpdateCommand = new SqlCommand("UPDATE dbo." + table + " SET " + string.Join(", ", Array.ConvertAll(cols, c => c + " = @" + c))
+                + " WHERE " + key + " = @Original_" + key + "; " + selectAll + " WHERE " + key + " = @Original_" + key, conn);
+            foreach (var c in cols)
+                adapter.UpdateCommand.Parameters.Add(new SqlParameter("@" + c, typeOf(c), 0, ParameterDirection.Input, true, 0, 0, c, DataRowVersion.Current, null));
+            adapter.UpdateCommand.Parameters.Add(new SqlParameter("@Original_" + key, SqlDbType.Int, 0, ParameterDirection.Input, false, 0, 0, key, DataRowVersion.Original, null));
+            return adapter;
+        }
     }
 
     /// <summary>
