@@ -100,6 +100,12 @@ namespace GardeLin
             // check update
             b_aggiorna.Visibility = BarItemVisibility.Never; ;
             CheckUpdate(sender, e);
+            if (IsDisposed)
+            {
+                // closed for the update: no folder starts. Left minimized, Mono's Show would ask the closed window for its handle
+                this.WindowState = FormWindowState.Normal;
+                return;
+            }
             // read options
             bool f = copz.LeggiOpzioni();
             if (!f)
@@ -795,6 +801,7 @@ namespace GardeLin
             if (disposing && (components != null))
             {
                 components.Dispose();
+                aknot.Dispose(); // Mono's NotifyIcon(IContainer) does not join components: left in the tray, its finalizer fails at exit
             }
             base.Dispose(disposing);
         }
