@@ -315,6 +315,8 @@ namespace Tests
                     Assert.Equal(new[] { Testo("Sync.Msg03") }, msgs);
                     Assert.True(f.IsDisposed);
                     Assert.Null(Campo<Task[]>(f, "x_cc"));
+                    // Mono lists a window closed in its Load among the open forms (it adds it after Load): out, for the tests after this one.
+                    typeof(Application).GetMethod("RemoveForm", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { f });
                 });
             }
             finally
