@@ -180,7 +180,14 @@ namespace Tests
             File.WriteAllText(Path.Combine(loc, "uno.txt"), "uno");
             string remoto = Path.Combine(TestEnv.DavDir, dir, "uno.txt");
             DateTime limite = DateTime.Now.AddSeconds(90);
-            Guida(() => typeof(F_Opzioni).Assembly.EntryPoint.Invoke(null, new object[] { new[] { "/O" } }), f =>
+            // As Program's Main starts it for /O (Main itself then ends the process, so not called here).
+            Guida(() =>
+            {
+                var copz = new COpzioni();
+                copz.LeggiOpzioni();
+                new F_Opzioni { copz = copz }.ShowDialog();
+                Application.Run(new F_Sync());
+            }, f =>
             {
                 if (f is F_Opzioni)
                 {

@@ -259,8 +259,8 @@ namespace Tests
                     }
                 };
                 t.Start();
-                // As Program starts it with no argument.
-                typeof(F_Sync).Assembly.EntryPoint.Invoke(null, new object[] { new string[0] });
+                // As Program's Main starts it with no argument (Main itself then ends the process, so not called here).
+                Application.Run(new F_Sync());
                 t.Stop();
             }, 180000);
 

@@ -32,6 +32,7 @@ namespace GardeLin
                     break;
                 case "/R":
                     new F_ModificaLoc().RegistraApp();
+                    Environment.Exit(0); // as at the end of Main
                     return;
                 default:
                     var fm = new F_ModificaLoc();
@@ -43,6 +44,9 @@ namespace GardeLin
                     return;
             }
             Application.Run(new F_Sync());
+            // Mono's own end of the process aborts the threads still running and waits for them: a folder's sync
+            // waiting for a WebDAV answer kept it alive for ever, an abort in the timers' thread failed it. Exit ends it now.
+            Environment.Exit(0);
         }
     }
 }
