@@ -130,6 +130,18 @@ namespace Tests
         }
 
         [Fact]
+        public void ConfigDownloadFails_NothingIsUpdated_ButTheProgramStillStarts()
+        {
+            File.WriteAllText(Local("MiteVex.par"), "app/gl/\ngl.txt\n");
+            WriteScript(Local("prog.sh"));
+
+            var p = TestEnv.RunExe(Local("MiteVex.exe"), "0 /P:prog.sh", work);
+
+            Assert.Equal(0, p.ExitCode);
+            Assert.True(TestEnv.WaitFor(() => File.Exists(Local("started-prog.sh.txt")), 5000));
+        }
+
+        [Fact]
         public void SelfUpdate_NewerExeOnServer_IsInstalledAndOldKeptAsBak()
         {
             byte[] old = File.ReadAllBytes(Local("MiteVex.exe"));

@@ -628,6 +628,8 @@ namespace MiteVex
                             MessageBox.Show("Errore " + err1.Message + " in download file: " + fileconfig);
                         }
                     }
+                    if (!File.Exists(fileconfig))
+                        continue;
                     StreamReader vvv = new StreamReader(fileconfig);
 
                     while ((linea = vvv.ReadLine()) != null)
