@@ -686,20 +686,34 @@ namespace MiteVex
                             {
 
                                 ZipArchive archive = ZipFile.OpenRead(filezip);
+                                string l_cartella = Path.GetFullPath(".").TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 
                                 foreach (ZipArchiveEntry entry in archive.Entries)
                                 {
+                                    string l_file = "";
                                     try
                                     {
-                                        entry.ExtractToFile(entry.FullName, true);
+                                        l_file = Path.GetFullPath(entry.FullName.Replace('\\', '/'));
+                                    }
+                                    catch (Exception errp)
+                                    {
+                                    }
+                                    if (!l_file.StartsWith(l_cartella))
+                                    {
+                                        WriteLog("Errore in zip. Percorso non valido: " + entry.FullName);
+                                        continue;
+                                    }
+                                    try
+                                    {
+                                        entry.ExtractToFile(l_file, true);
                                     }
                                     catch (Exception errz)
                                     {
                                         try
                                         {
-                                            File.Delete(entry.FullName + ".bak");
-                                            File.Move(entry.FullName, entry.FullName + ".bak");
-                                            entry.ExtractToFile(entry.FullName, true);
+                                            File.Delete(l_file + ".bak");
+                                            File.Move(l_file, l_file + ".bak");
+                                            entry.ExtractToFile(l_file, true);
                                         }
                                         catch (Exception errzz)
                                         {
