@@ -336,6 +336,7 @@ namespace MiteVex
                     w1.Credentials = cred;
                     FtpWebResponse w3 = (FtpWebResponse)w1.GetResponse();
                     DateTime w_date = w3.LastModified;
+                    w3.Close();
 
                     FtpWebRequest w1b = (FtpWebRequest)WebRequest.Create(fr);
                     w1b.Credentials = cred;
@@ -379,6 +380,7 @@ namespace MiteVex
                             }
                         } while (!(x2 <= 0));
                         w2.Close();
+                        resp.Close();
 
                         string l_file_spostamento = Path.GetDirectoryName(fl) + "\\" + Path.GetFileNameWithoutExtension(fl) + "." + DateTime.Now.ToString("AUyyyyMMddHHmm");
                         if ( File.Exists(fl))
