@@ -478,6 +478,7 @@ namespace MiteVex
             }
             catch (Exception err)
             {
+                WriteLog("Errore in DownloadDir " + cartella + " Err:" + err.Message);
             }
         }
 
