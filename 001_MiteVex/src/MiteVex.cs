@@ -720,6 +720,7 @@ namespace MiteVex
                                         }
                                         catch (Exception errzz)
                                         {
+                                            WriteLog("Errore in zip. " + entry.FullName + " Err:" + errzz.Message);
                                         }
                                     }
                                 }
