@@ -1084,13 +1084,13 @@ namespace EldaTo
                         }
                         if (dr["AKT_UD"].ToString() == "M")//rinomina file su nube
                         {
-                            // Old and new names are joined by the 8-character marker "{[@SOLMEREN]}".
+                            // Old and new names are joined by the 13-character marker "{[@SOLMEREN]}".
                             // An index of 0 (empty old name) or -1 leaves the row unprocessed.
                             int ipos = onlyfil.IndexOf("{[@SOLMEREN]}");
                             if (ipos > 0)
                             {
                                 string buff1 = onlyfil.Substring(0, ipos);
-                                string buff2 = onlyfil.Substring(ipos + 8);
+                                string buff2 = onlyfil.Substring(ipos + 13);
                                 dr["AKT_FATTO"] = "S";
                                 var response = client.Move(copz.g_server + rmdir + "/" + buff1, copz.g_server + rmdir + "/" + buff2).Result;
                                 copz.EliminaFile(Convert.ToInt32(dr["AKT_C_ID"]), locdir + "\\" + buff1);
