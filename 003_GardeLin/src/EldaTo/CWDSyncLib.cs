@@ -1018,6 +1018,10 @@ namespace EldaTo
                             using (FileStream upstream = System.IO.File.OpenRead(locdir + "\\" + onlyfil))
                             {
                                 var response = client.PutFile(copz.g_server + rmdir + "/" + onlyfil, upstream, parameters).Result;
+                                // A refused upload goes to the error handling below, so the row is
+                                // not marked done.
+                                if (response.IsSuccessful == false)
+                                    throw new Exception("Upload refused: " + response.StatusCode.ToString() + " " + response.Description);
                             }
                             TimeSpan ts = DateTime.Now - dt;
                             // The duration covers only the PUT, and it is used solely for the
