@@ -120,9 +120,9 @@ namespace EldaTo
             }
         }
         /// <summary>
-        /// Builds the client on the first pass, or after g_reset, and then runs each non-paused
-        /// folder in upload and/or download direction. With solodownload set, every folder is
-        /// treated as download-only.
+        /// Builds the client on the first pass, after g_reset, or while the server root has not
+        /// been listed yet, and then runs each non-paused folder in upload and/or download
+        /// direction. With solodownload set, every folder is treated as download-only.
         /// </summary>
         void SyncWebDav(bool solodownload)
         {
@@ -138,10 +138,13 @@ namespace EldaTo
                 }
             }
 
-            if (client == null)
+            // g_root stays empty until the root listing below succeeds, so a pass after a failed
+            // or thrown listing builds the client again and lists the root again.
+            if (client == null || g_root == "")
             {
                 try
                 {
+                    client?.Dispose();
                     WebDavClientParams clientParams = new WebDavClientParams
                     {
                         BaseAddress = new Uri(copz.g_server),
