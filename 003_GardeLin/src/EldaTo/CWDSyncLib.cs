@@ -308,7 +308,8 @@ namespace EldaTo
         /// Detects a rename of a sub-folder of a synced root. The folder's desktop.ini holds, under
         /// "InfoTip=", the path the folder had. If that path differs from locdir, the folder was
         /// renamed. Example: root C:\Sync, InfoTip C:\Sync\Old, locdir C:\Sync\New, cloud "/docs"
-        /// gives l1 "Old", newname "New", and a server move from "/docs/Old" to "/docs/New". Any
+        /// gives l1 "Old", newname "New", and a server move from "/docs/Old" to "/docs/New". A
+        /// server move that throws still returns true, as the records are renamed by then. Any other
         /// exception, including a missing desktop.ini or a path shorter than the root, makes this
         /// return false.
         /// </summary>
@@ -368,6 +369,9 @@ namespace EldaTo
                     catch(Exception ex)
                     {
                         copz.WriteLog(1, "CheckRename", "Errore in rename: " + l2+" -> "+l3);
+                        // The records already carry the new name, so the rename counts as found;
+                        // desktop.ini keeps the old path, and the next pass finds it again.
+                        return true;
                     }
                     this.AggiungiEvento("RENDIR", "Rinominata cartella: [" + l2 + " > " + l3 + "]", webrisp.StatusCode.ToString());
                     //elimino le cartelle della vecchia path
