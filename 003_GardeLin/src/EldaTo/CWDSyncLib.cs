@@ -816,9 +816,10 @@ namespace EldaTo
                             if (Convert.ToInt32(copz.t_files.Rows[i1]["AKF_C_ID"]) == id_cart)
                             {
                                 // buff1 is remdir relative to the cloud root, without leading or
-                                // trailing '/'. The root itself becomes "/". Example: AKC_CCLOUD
-                                // "/docs" and remdir "/docs/a/" give "a", and the record "a\x.txt"
-                                // then has parent "a" and is checked.
+                                // trailing '/', with '\' between folders as in the records. The
+                                // root itself becomes "/". Example: AKC_CCLOUD "/docs" and remdir
+                                // "/docs/a/b/" give "a\b", and the record "a\b\x.txt" then has
+                                // parent "a\b" and is checked.
                                 string buff1 = remdir.Substring(cartelow.Length);
                                 if (buff1.EndsWith("/"))
                                 {
@@ -828,6 +829,7 @@ namespace EldaTo
                                 {
                                     buff1 = buff1.Substring(1);
                                 }
+                                buff1 = buff1.Replace("/", "\\");
                                 if (buff1 == "")
                                     buff1 = "/";
                                 buff2 = copz.t_files.Rows[i1]["AKF_FILE"].ToString();
