@@ -1048,12 +1048,16 @@ namespace EldaTo
                             // overwrites any existing local file.
                             byte[] buffer = new byte[58192];
                             int read = 0;
-                            FileStream fs = new FileStream(locdir + "\\" + onlyfil, FileMode.Create);
-                            while ((read = res.Stream.Read(buffer, 0, buffer.Length)) > 0)
+                            // Both streams are closed even when the read fails, so the local file
+                            // is not left locked.
+                            using (res)
+                            using (FileStream fs = new FileStream(locdir + "\\" + onlyfil, FileMode.Create))
                             {
-                                fs.Write(buffer, 0, read);
+                                while ((read = res.Stream.Read(buffer, 0, buffer.Length)) > 0)
+                                {
+                                    fs.Write(buffer, 0, read);
+                                }
                             }
-                            fs.Close();
                             this.AggiungiEvento("DOWNLOAD", "Download File: [" + onlyfil + "]", "Ok");
                             dr["AKT_FATTO"] = "S";
                             // After the download the local write time is set to the server date.
