@@ -1316,11 +1316,13 @@ namespace EldaTo
 
         /// <summary>
         /// Checks the given server and credentials with a PROPFIND of the root and reports the
-        /// result in a message box. If a client already exists, it is reused as it is. The client
-        /// is disposed only on success; on failure it is kept for later calls.
+        /// result in a message box. The test builds a client of its own from them, and disposes
+        /// it on success; the instance's client is left as it is.
         /// </summary>
         public bool TestConnection(string server, string user, string psw)
         {
+            // Not the instance's client, which may hold another server or other credentials.
+            WebDavClient client = null;
             if (client == null)
             {
                 try

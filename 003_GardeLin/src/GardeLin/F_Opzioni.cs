@@ -151,7 +151,7 @@ namespace GardeLin
             DataRow r = ServerInModifica(false);
             if (r == null)
                 return;
-            // A new instance each time: TestConnection keeps the client of a failed test.
+            // A new instance each time; TestConnection builds its own client from the given settings.
             new CWDSyncLib().TestConnection(r["AKS_SERVER"].ToString(), r["AKS_UTENTE"].ToString(), r["AKS_PASSWORD"].ToString());
         }
 
