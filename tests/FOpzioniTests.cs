@@ -227,6 +227,20 @@ namespace Tests
         }
 
         [Fact]
+        public void TestConnessione_ServerIrraggiungibile()
+        {
+            Opzioni(f =>
+            {
+                NuovoServer(f, TestEnv.DavPass);
+                // A port where nothing listens.
+                Cella(f, "gv_serv", "AKS_SERVER", "http://127.0.0.1:1/");
+                Clic(f, "sb_test");
+                Clic(f, "b_exit");
+            });
+            Assert.StartsWith("Error", msgs[0]);
+        }
+
+        [Fact]
         public void Sfoglia_LaCartellaSceltaVaNellaCoppia()
         {
             Mkcol(dir + "/sub");

@@ -1341,7 +1341,17 @@ namespace EldaTo
                     return false;
                 }
             }
-            var response = client.Propfind(server + "/").Result;
+            PropfindResponse response = null;
+            try
+            {
+                response = client.Propfind(server + "/").Result;
+            }
+            catch (Exception ex)
+            {
+                // A server that can't be reached is a failed test too, not an unhandled error.
+                System.Windows.Forms.MessageBox.Show("Error " + ex.GetBaseException().Message);
+                return false;
+            }
             if (response.StatusCode == 401)
             {
                 System.Windows.Forms.MessageBox.Show("Not authorized! Wrong user or password");
