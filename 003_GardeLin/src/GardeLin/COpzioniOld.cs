@@ -725,7 +725,7 @@ namespace GardeLin
                     if (sep > 0)
                     {
                         file1 = file.Substring(0, sep);
-                        arch = file.Substring(sep + 8);
+                        arch = file.Substring(sep + 13);
                         file = file1;
                         arch = arch.Substring(sottocl.Length);
                         if (arch.StartsWith("\\"))
