@@ -860,7 +860,7 @@ namespace GardeLin
         {
             if (num == 0)
             {
-                if (File.Exists(g_database))
+                if (File.Exists(g_appdata + g_database))
                 {
                     try
                     {
@@ -869,9 +869,9 @@ namespace GardeLin
                         sq.Close();
                     }
                     catch { }
-                    File.Delete(g_database);
+                    File.Delete(g_appdata + g_database);
                 }
-                SQLiteConnection.CreateFile(g_database);
+                SQLiteConnection.CreateFile(g_appdata + g_database);
                 sq.Open();
             }
             if ((num == 1) || (num == 0))
