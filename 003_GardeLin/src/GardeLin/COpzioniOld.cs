@@ -106,9 +106,10 @@ namespace GardeLin
             catch (Exception e)
             {
                 // If the connection cannot open, the database is rebuilt from scratch with
-                // CreaDB(0) and opened again. A second failure is not caught.
+                // CreaDB(0), which opens it again. A second failure is not caught.
                 CreaDB(0);
-                sq.Open();
+                if (sq.State != ConnectionState.Open)
+                    sq.Open();
             }
 
             a_par = new SQLiteDataAdapter("SELECT * FROM AK_PARAMETRI", sq);
