@@ -524,7 +524,7 @@ namespace GardeLin
                     {
 
                         DataRow[] csc;
-                        csc = t_files.Select("AKF_C_ID=" + idcart.ToString() + " AND LEFT(AKF_FILE," + fname.Length.ToString() + ")='" + fname + "'");
+                        csc = t_files.Select("AKF_C_ID=" + idcart.ToString() + " AND SUBSTRING(AKF_FILE,1," + fname.Length.ToString() + ")='" + fname + "'");
                         for (int i = csc.Length - 1; i >= 0; i--)
                         {
                             csc[i].Delete();
