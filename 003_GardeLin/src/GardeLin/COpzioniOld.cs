@@ -476,15 +476,15 @@ namespace GardeLin
                 g_last_deleted_file = fname;
                 WriteLog(0, ("EliminaFile"), "AKF_C_ID=" + idcart.ToString() + " AND AKF_FILE='" + fname + "'");
                 dr[0].Delete();
-                // For a directory entry, every row whose name begins with the directory name is
-                // also marked deleted. The loop runs backwards over the result array.
+                // For a directory entry, every row whose name begins with the directory name and
+                // a backslash is also marked deleted. The loop runs backwards over the result array.
                 if (tipo == "D")
                 {
 
                     try
                     {
                         DataRow[] dr1;
-                        dr1 = t_files.Select("AKF_C_ID=" + idcart.ToString() + " AND SUBSTRING(AKF_FILE,1," + fname.Length.ToString() + ")='" + fname + "'");
+                        dr1 = t_files.Select("AKF_C_ID=" + idcart.ToString() + " AND SUBSTRING(AKF_FILE,1," + (fname.Length + 1).ToString() + ")='" + fname + "\\'");
                         for (int i = dr1.Length - 1; i >= 0; i--)
                         {
                             dr1[i].Delete();
@@ -524,7 +524,7 @@ namespace GardeLin
                     {
 
                         DataRow[] csc;
-                        csc = t_files.Select("AKF_C_ID=" + idcart.ToString() + " AND SUBSTRING(AKF_FILE,1," + fname.Length.ToString() + ")='" + fname + "'");
+                        csc = t_files.Select("AKF_C_ID=" + idcart.ToString() + " AND SUBSTRING(AKF_FILE,1," + (fname.Length + 1).ToString() + ")='" + fname + "\\'");
                         for (int i = csc.Length - 1; i >= 0; i--)
                         {
                             csc[i].Delete();
