@@ -509,7 +509,7 @@ namespace GardeLin
                 // stored names use.
                 fname = fname.Replace("/", "\\");
 
-                if (fname.StartsWith("/"))
+                if (fname.StartsWith("\\"))
                     fname = fname.Substring(1);
                 dr = t_files.Select("AKF_C_ID=" + idcart.ToString() + " AND AKF_FILE='" + fname + "'");
 
