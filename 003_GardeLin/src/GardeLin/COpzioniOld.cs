@@ -777,7 +777,7 @@ namespace GardeLin
             if (dr.Length > 0)
                 return;
             if (arch != "")
-                file2 = file1 + "{[@SOLMEREN]}" + arch;
+                file2 = file2 + "{[@SOLMEREN]}" + arch;
 
             // Calls from point 9 skip any file listed in t_ficl.
             if (t_ficl.Rows.Count > 0 && idpunto == 9)
