@@ -949,6 +949,7 @@ namespace GardeLin
 
             int iconindex = 0;
             LPSHFOLDERCUSTOMSETTINGS fcsNewIcon = new LPSHFOLDERCUSTOMSETTINGS();
+            fcsNewIcon.dwSize = (UInt32)Marshal.SizeOf(typeof(LPSHFOLDERCUSTOMSETTINGS));
             fcsNewIcon.dwMask = 0x00000010 | 0x00000004;
             if (tipo == 0)
                 fcsNewIcon.pszIconFile = Environment.CurrentDirectory + "\\FolderSync.ico";
