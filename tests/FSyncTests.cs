@@ -309,7 +309,6 @@ namespace Tests
             {
                 Environment.CurrentDirectory = dir;
                 // Yes closes the window inside its Load: shown without an error, it starts no folder.
-                // (One run only: CheckUpdate leaves its response open, and a second would hold the host's last connection.)
                 Sync(f =>
                 {
                     Assert.Equal(new[] { Testo("Sync.Msg03") }, msgs);

@@ -276,6 +276,7 @@ namespace GardeLin
             // time. With no local file, myud stays MinValue, so any reachable server reports an
             // update. A failed request returns false.
             DateTime ud = resp.LastModified;
+            resp.Close();
             DateTime myud = DateTime.MinValue;
             
             if(File.Exists("dorsato.txt"))

@@ -483,6 +483,7 @@ namespace GardeLin
             if (rr == null)
                 return false;
             var lastModified = rr.LastModified;
+            rr.Close();
             System.DateTime adata = DateTime.MinValue;
             if (System.IO.File.Exists("dorsato.txt"))
                 adata = System.IO.File.GetLastWriteTime("dorsato.txt");
