@@ -294,6 +294,36 @@ namespace Tests
         }
 
         [Fact]
+        public void Stato_IlClienteDelPipeChiude_IlSeguenteAggiornaLaGriglia()
+        {
+            Prepara(new[] { true });
+            Sync(f =>
+            {
+                Clic(f, "b_apri");
+                // Out of pause while the window runs: timer1 shows the pair (the grid is empty), and no loop of this window sends its state.
+                var o = new COpzioni();
+                o.LeggiOpzioni();
+                Sql(o, "UPDATE AKC_CARTELLE SET AKC_PAUSA=0");
+                o.sq.Close();
+                var gc = Campo<GridControl>(f, "gc_cartelle");
+                Assert.True(TestEnv.WaitFor(() => Colonna(gc, "AK_ID").Count == 1, 10000), "folder not shown");
+                string id = Colonna(gc, "AK_ID")[0];
+                foreach (string stato in new[] { "Primo", "Secondo" })
+                {
+                    // Each client sends one state and closes its end.
+                    using (var cl = new System.IO.Pipes.NamedPipeClientStream(".", "ABKNP", System.IO.Pipes.PipeDirection.Out))
+                    {
+                        cl.Connect(5000);
+                        var sw = new StreamWriter(cl);
+                        sw.WriteLine(id + ";" + stato + ";0;");
+                        sw.Flush();
+                    }
+                    Assert.True(TestEnv.WaitFor(() => Colonna(gc, "Status")[0] == stato, 10000), stato + " not shown");
+                }
+            });
+        }
+
+        [Fact]
         public void Aggiorna_ServerPiuNuovo_AvviaMiteVexEChiude()
         {
             string srv = Path.Combine(TestEnv.UpdDir, "app", "dorsato", "dorsato.txt");

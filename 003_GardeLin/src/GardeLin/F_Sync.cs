@@ -704,6 +704,12 @@ namespace GardeLin
                     {
                         break;
                     }
+                    if (line == null)
+                    {
+                        // the client closed its end: wait for the next one
+                        namedPipeServerStream.Disconnect();
+                        namedPipeServerStream.WaitForConnection();
+                    }
                     if (line != null)
                     {
                         {
