@@ -323,16 +323,18 @@ namespace Tests
             });
         }
 
-        [Fact]
-        public void Aggiorna_ServerPiuNuovo_AvviaMiteVexEChiude()
+        [Theory]
+        [InlineData("MiteVex.exe")]
+        [InlineData("abkupdate.exe")]
+        public void Aggiorna_ServerPiuNuovo_AvviaMiteVexEChiude(string updater)
         {
             string srv = Path.Combine(TestEnv.UpdDir, "app", "dorsato", "dorsato.txt");
             string dir = TestEnv.NewDir("sync-upd"), cwd = Environment.CurrentDirectory;
-            // Beside the program: its dorsato.txt of yesterday and a MiteVex.exe that notes how it is started.
+            // Beside the program: its dorsato.txt of yesterday and an updater (MiteVex.exe, or abkupdate.exe, which is preferred) that notes how it is started.
             File.WriteAllText(Path.Combine(dir, "dorsato.txt"), "1");
             File.SetLastWriteTime(Path.Combine(dir, "dorsato.txt"), DateTime.Now.AddDays(-1));
-            File.WriteAllText(Path.Combine(dir, "MiteVex.exe"), "#!/bin/sh\necho \"$@\" > \"$(dirname \"$0\")/args.txt\"\n");
-            Process.Start("chmod", "+x " + Path.Combine(dir, "MiteVex.exe")).WaitForExit();
+            File.WriteAllText(Path.Combine(dir, updater), "#!/bin/sh\necho \"$@\" > \"$(dirname \"$0\")/args.txt\"\n");
+            Process.Start("chmod", "+x " + Path.Combine(dir, updater)).WaitForExit();
             Directory.CreateDirectory(Path.GetDirectoryName(srv));
             File.WriteAllText(srv, "2");
             try

@@ -289,7 +289,7 @@ namespace GardeLin
             {
             Boolean admin = true;
             String[] param = Environment.GetCommandLineArgs();
-            String fupdate="DorsatoUpdate.exe";
+            String fupdate="abkupdate.exe";
             String cur = Path.GetDirectoryName(param[0]);
 
             copz.WriteLog(1, "b_aggiorna_ItemClick", "Start da "+Environment.CurrentDirectory+" args[0]="+param[0]+" Cartella: "+cur);

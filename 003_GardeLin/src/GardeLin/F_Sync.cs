@@ -609,7 +609,7 @@ namespace GardeLin
             // esegue aggiornamento
             bool exitprog = true;
             b_aggiorna.Visibility = BarItemVisibility.Never;
-            string ab = "DorsatoUpdate.exe";
+            string ab = "abkupdate.exe";
             
             if (System.IO.File.Exists("MiteVex.exe") || System.IO.File.Exists("abkupdate.exe"))
             {
