@@ -168,6 +168,7 @@ namespace Tests
 
         [Theory]
         [InlineData(".exe", "gardelin", " Tipo di file non consentito: ")]
+        [InlineData(".scr", "gardelin", " Tipo di file non consentito: ")]
         [InlineData(".txt", "sbagliata", " Response not successful: ")]
         public void Refused_ExecutableOrWrongPassword_WithItsMessage_NothingOpened(string ext, string pwd, string msg)
         {

@@ -643,7 +643,8 @@ namespace GardeLin
             string ext = Path.GetExtension(nome.TrimEnd('.', ' '));
             if (string.IsNullOrEmpty(ext)) return false;
             string pathext = Environment.GetEnvironmentVariable("PATHEXT");
-            if (string.IsNullOrEmpty(pathext)) pathext = ".COM;.EXE;.BAT;.CMD;.VBS;.VBE;.JS;.JSE;.WSF;.WSH;.MSC";
+            // PATHEXT lists only what the command line runs by name: the shell runs these types too, whatever PATHEXT says
+            pathext += ";.COM;.EXE;.BAT;.CMD;.VBS;.VBE;.JS;.JSE;.WSF;.WSH;.MSC;.SCR;.PIF;.LNK;.HTA;.MSI;.MSP;.CPL;.JAR;.REG;.SCF;.URL;.WS;.PS1;.APPLICATION;.APPREF-MS;.GADGET;.DESKTOP";
             return pathext.Split(';').Any(p => string.Equals(p.Trim(), ext, StringComparison.OrdinalIgnoreCase));
         }
         private async Task<bool> Pwd_Upload(string locfile, string file, bool nascosto)
