@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Reflection;
@@ -132,6 +133,42 @@ namespace Tests
             Assert.Equal(Path.Combine(AppData, name), Opened().Trim());
             Assert.StartsWith(" /unlock /M Error= ", ml);
             Assert.Equal("riga1\nriga2\n", ServerText(name));
+        }
+
+        [Fact]
+        public void Modify_ServerRefusesTheUpload_ErrorShown()
+        {
+            StoreCred(TestEnv.DavUser, TestEnv.DavPass);
+            string dir = "modloc-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "/", name = NewName(".txt");
+            Dav("MKCOL", dir, null);
+            Dav("PUT", dir + name, "riga1\n");
+            string msg = null, path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(work, "bin") + ":" + path);
+            Environment.SetEnvironmentVariable("OPENER_EDIT", "riga2");
+            try
+            {
+                TestEnv.Sta(() =>
+                {
+                    var fm = new F_ModificaLoc { g_file = TestEnv.DavUrl + dir + name, g_tipomod = "/M" };
+                    fm.Show();
+                    // The folder goes from the server while the file is open: the PUT of the change gets 404.
+                    Assert.True(TestEnv.WaitFor(() => Opened() != "", 60000));
+                    Dav("DELETE", dir, null);
+                    Form mb = null;
+                    Assert.True(TestEnv.WaitFor(() => fm.IsDisposed ||
+                        (mb = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm")) != null, 100000));
+                    Assert.NotNull(mb);
+                    msg = mb.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mb).ToString();
+                    mb.BeginInvoke(new MethodInvoker(() => mb.DialogResult = DialogResult.OK));
+                    Assert.True(TestEnv.WaitFor(() => fm.IsDisposed, 30000));
+                });
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+                Environment.SetEnvironmentVariable("OPENER_EDIT", null);
+            }
+            Assert.StartsWith("Impossibile trasferire file su Zalvilix: ", msg);
         }
 
         [Fact]

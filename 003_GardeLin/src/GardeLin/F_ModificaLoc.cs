@@ -663,11 +663,20 @@ namespace GardeLin
             Uri uri = new Uri(file);
             try
             {
-                var kk = client.PutFile(uri, File.OpenRead(locfile), pmet).Result;
+                using (FileStream fs = File.OpenRead(locfile))
+                {
+                    var kk = client.PutFile(uri, fs, pmet).Result;
+                    if (!kk.IsSuccessful)
+                    {
+                        MessageBox.Show("Impossibile trasferire file su Zalvilix: " + kk.StatusCode.ToString() + " " + kk.Description, "Errore");
+                        return false;
+                    }
+                }
             }
             catch (Exception errc)
             {
                 MessageBox.Show("Impossibile trasferire file su Zalvilix: " + errc.Message, "Errore");
+                return false;
             }
             return true;
         }
