@@ -414,6 +414,7 @@ namespace GardeLin
                     }));
                 }
                 catch { }
+                httpClient.Dispose();
                 return false;
             }
             TimeSpan dif = DateTime.Now - d1;
@@ -443,6 +444,8 @@ namespace GardeLin
                 catch { }
             }
             var res = response.Content.ReadAsStringAsync().Result;
+            response.Dispose();
+            httpClient.Dispose();
             return fl_ok;
         }
         async Task<bool> Pwd_Patch(string file, bool sr)
@@ -566,14 +569,15 @@ namespace GardeLin
         async Task<bool> Pwd_Download(string file)
         {
             bool ok = true;
-            FileStream binfile;
+            FileStream binfile = null;
+            WebDavStreamResponse response = null;
             string temp = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             temp = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             try
             {
                 Uri uri = new Uri(file);
                 if (fl_log) copz.WriteLog(0, "F_ModificaLoc.Pwd_Download", " Uri: " + uri.ToString());
-                WebDavStreamResponse response = client.GetRawFile(uri).Result;
+                response = client.GetRawFile(uri).Result;
                 if (!response.IsSuccessful)
                 {
                     copz.WriteLog(0, "F_ModificaLoc.Pwd_Download", " Response not successful: " + response.Description);
@@ -614,6 +618,12 @@ namespace GardeLin
             }
             catch (Exception errc)
             {
+                try
+                {
+                    if (response != null) response.Dispose();
+                    if (binfile != null) binfile.Close();
+                }
+                catch { }
                 copz.WriteLog(0, "F_ModificaLoc.Pwd_Download", " Exception: " + errc.Message);
                 VisLog(" Exception: " + errc.Message);
                 return false;
