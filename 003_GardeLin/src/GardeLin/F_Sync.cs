@@ -555,8 +555,8 @@ namespace GardeLin
                 }
                 catch (Exception)
                 {
-                    return -1;
                 }
+                return -1;
             }
             return 0;
         }
@@ -672,6 +672,11 @@ namespace GardeLin
         private void b_ticket_ItemClick(object sender, ItemClickEventArgs e)
         {
             CheckSOLMEREN(1);
+            if (dS_SOLMEREN.AK_INSTALLAZIONI.Rows.Count == 0)
+            {
+                XtraMessageBox.Show("Error opening ticket: installation record not read");
+                return;
+            }
             F_Ticket f = new F_Ticket(copz,(DS_SOLMEREN.AK_INSTALLAZIONIRow)dS_SOLMEREN.AK_INSTALLAZIONI.Rows[0]);
             f.ShowDialog();
 
