@@ -34,7 +34,7 @@ namespace GardeLin
         bool avvisauscita = true;
         int g_livellolog = 1;
         public string networkPath = "https://demo.cloud-host.example/remote.php/dav/files/demo-user/";
-        System.Net.NetworkCredential credentials = new System.Net.NetworkCredential("demo-user", "<password>");
+        System.Net.NetworkCredential credentials = new System.Net.NetworkCredential(System.Configuration.ConfigurationManager.AppSettings["MapDriveUser"], System.Configuration.ConfigurationManager.AppSettings["MapDrivePassword"]);
         public string myNetworkPath = String.Empty;
         CCartella[] g_cc;
         Task[] x_cc;

@@ -102,7 +102,7 @@ namespace GardeLin {
 		}
 
 		private void aKT_OGGETTOTextEdit_EditValueChanged(object sender , EventArgs e) {
-			if (aKT_OGGETTOTextEdit.Text == "SOLMEREN$") {
+			if (aKT_OGGETTOTextEdit.Text == System.Configuration.ConfigurationManager.AppSettings["TicketAdmin"]) {
 				b_admin.Visibility = BarItemVisibility.Always;
 			}
 		}
