@@ -61,7 +61,8 @@ namespace GardeLin {
                     d += File.ReadAllText(copz.g_appdata + "gardelin.1");
                     d = d + " ----- GARDELIN.LOG -------------------\r\n";
                 }
-                d = d + File.ReadAllText(copz.g_appdata + "gardelin.log");
+                if (File.Exists(copz.g_appdata + "gardelin.log"))
+                    d = d + File.ReadAllText(copz.g_appdata + "gardelin.log");
                 this.dS_SOLMEREN.AKT_TICKETS.Rows[0]["AKT_LOG"] = d;
             }
             catch { }
@@ -87,9 +88,12 @@ namespace GardeLin {
 		}
 
 		private void b_file_Click(object sender , EventArgs e) {
-			DS_SOLMEREN.AKT_TICKETSRow tr = dS_SOLMEREN.AKT_TICKETS.FindByAKT_ID(Convert.ToInt32(t_id.Text));
+			int id;
+			if (!int.TryParse(t_id.Text , out id))
+				return;
+			DS_SOLMEREN.AKT_TICKETSRow tr = dS_SOLMEREN.AKT_TICKETS.FindByAKT_ID(id);
 			if (tr != null) {
-				string percorso = "c:\\temp\\aa.log";
+				string percorso = Path.Combine(Path.GetTempPath() , "aa.log");
 				File.WriteAllText(percorso , tr["AKT_LOG"].ToString());
 				Process pro = new Process();
 				pro.StartInfo.FileName = percorso;
@@ -98,6 +102,7 @@ namespace GardeLin {
 				pro.StartInfo.RedirectStandardOutput = false;
 				pro.StartInfo.UseShellExecute = true;
 				pro.Start();
+				pro.Dispose();
 			}
 		}
 
