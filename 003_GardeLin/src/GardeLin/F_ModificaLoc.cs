@@ -363,7 +363,7 @@ namespace GardeLin
             if (lk.StartsWith("https")) lk = lk.Substring(8);
             if (lk.EndsWith("/")) lk = lk.Substring(0, lk.Length - 1);
             x = lk.IndexOf('/');
-            link2 = lk.Substring(0, x);
+            link2 = x >= 0 ? lk.Substring(0, x) : lk;
             if (lock_unlock)
                 webServiceUrl = webServiceUrl + "lock/";
             else
