@@ -144,6 +144,24 @@ namespace Tests
             Assert.Equal("àèì €", copz.DeCriptaPassword(copz.CriptaPassword("àèì €")));
         }
 
+        [Fact]
+        public void Job8_SavingServersFails_ErrorReachesCaller_PasswordsStayPlain()
+        {
+            var copz = new COpzioni();
+            copz.LeggiOpzioni();
+            DataRow mio = NuovoServer(copz, TestEnv.DavUrl, TestEnv.DavUser, "pw-1");
+            copz.SalvaOpzioni();
+            // Server 1 is deleted meanwhile by another start of the program, and here too.
+            using (var altra = new SQLiteConnection("Data Source=" + DbFile))
+            {
+                altra.Open();
+                new SQLiteCommand("DELETE FROM AKS_SERVER WHERE AKS_ID=1", altra).ExecuteNonQuery();
+            }
+            copz.t_serv.Rows[0].Delete();
+            Assert.Throws<DBConcurrencyException>(() => copz.SalvaOpzioni());
+            Assert.Equal("pw-1", mio["AKS_PASSWORD"]);
+        }
+
         // ---- job 7: licence ----------------------------------------------------------------
 
         [Fact]

@@ -401,14 +401,18 @@ namespace GardeLin
         }
 
         /// <summary>
-        /// Reverses CriptaPasswords on every row of t_serv, in place.
+        /// Reverses CriptaPasswords on every row of t_serv, in place. Deleted rows are skipped, as
+        /// CriptaPasswords skips them.
         /// </summary>
         public void DeCriptaPasswords()
         {
             var crip = new C_Crypta();
             for (int i = 0; i < t_serv.Rows.Count; i++)
             {
-                t_serv.Rows[i]["AKS_PASSWORD"] = crip.Decrypt(t_serv.Rows[i]["AKS_PASSWORD"].ToString(), EldaTo.Properties.Resources.pswcrypt);
+                if (t_serv.Rows[i].RowState != DataRowState.Deleted)
+                {
+                    t_serv.Rows[i]["AKS_PASSWORD"] = crip.Decrypt(t_serv.Rows[i]["AKS_PASSWORD"].ToString(), EldaTo.Properties.Resources.pswcrypt);
+                }
             }
         }
 
@@ -559,7 +563,8 @@ namespace GardeLin
 
             a_car.Update(t_cartelle);
             // Passwords are stored encrypted. They are encrypted just for the update and then
-            // decrypted again, so callers always see plain text in t_serv.
+            // decrypted again, so callers always see plain text in t_serv, also when the update
+            // fails and its error goes to the caller.
             CriptaPasswords();
             try
             {
@@ -568,11 +573,10 @@ namespace GardeLin
                     a_serv.Update(t_serv);
                 }
             }
-            catch
+            finally
             {
+                DeCriptaPasswords();
             }
-
-            DeCriptaPasswords();
         }
 
         public void ScriviLog()
