@@ -18,8 +18,9 @@ namespace Tests
     /// <summary>
     /// Issue 5, jobs 7 and 8: the licence (refused by a licence server that does not answer, the
     /// program stays free) and the stored passwords (encrypted in the options database, plain in
-    /// memory). Each test has an options database of its own (a fresh XDG_DATA_HOME, under which
-    /// COpzioni makes DORSATO/GardeLin.db3).
+    /// memory), and COpzioni's file index and transfer queue in that database. Each test has an
+    /// options database of its own (a fresh XDG_DATA_HOME, under which COpzioni makes
+    /// DORSATO/GardeLin.db3).
     /// </summary>
     public class GardeLinCoreTests : IDisposable
     {
@@ -160,6 +161,38 @@ namespace Tests
             copz.t_serv.Rows[0].Delete();
             Assert.Throws<DBConcurrencyException>(() => copz.SalvaOpzioni());
             Assert.Equal("pw-1", mio["AKS_PASSWORD"]);
+        }
+
+        // ---- the options database: index and queue ----------------------------------------
+
+        /// <summary>Adds a folder pair (local folder loc) as the options window saves it; returns its id.</summary>
+        static int NuovaCartella(COpzioni copz, string loc)
+        {
+            DataRow r = copz.t_cartelle.NewRow();
+            r["AKC_CCLOUD"] = "/cloud";
+            r["AKC_CLOC"] = loc;
+            r["AKC_TIPOSYNC"] = "UD";
+            r["AKC_S_ID"] = 1;
+            r["AKC_PAUSA"] = false;
+            copz.t_cartelle.Rows.Add(r);
+            copz.SalvaOpzioni();
+            copz.LeggiOpzioni();
+            return copz.t_cartelle.Rows.Cast<DataRow>().Max(x => Convert.ToInt32(x["AK_ID"]));
+        }
+
+        [Fact]
+        public void Index_FileSeenFirstOnTheServer_SeenAgainNewer_MarkedForUpdate()
+        {
+            var copz = new COpzioni();
+            copz.LeggiOpzioni();
+            int id = NuovaCartella(copz, TestEnv.NewDir("core-loc"));
+            copz.g_pref = "/cloud";
+            DateTime d = new DateTime(2024, 5, 6, 7, 8, 9);
+            DataRow r = copz.AggiungiFile(id, "C", "F", "/cloud/a.txt", d, 5);
+            r["AKF_AGGIORNARE"] = "N";
+            Assert.Same(r, copz.AggiungiFile(id, "C", "F", "/cloud/a.txt", d.AddMinutes(1), 6));
+            Assert.Equal("S", r["AKF_AGGIORNARE"]);
+            Assert.Equal(6L, Convert.ToInt64(r["AKF_DIMD"]));
         }
 
         // ---- job 7: licence ----------------------------------------------------------------

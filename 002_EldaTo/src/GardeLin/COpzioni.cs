@@ -758,8 +758,9 @@ namespace GardeLin
             else
             {
                 // An existing row is flagged for update only when the new timestamp is later than
-                // the stored local one. Size and timestamp are overwritten either way.
-                if (dataum > Convert.ToDateTime(r[0]["AKF_DATAUM"]))
+                // the stored local one, or when there is no local one yet. Size and timestamp are
+                // overwritten either way.
+                if (r[0]["AKF_DATAUM"] == DBNull.Value || dataum > Convert.ToDateTime(r[0]["AKF_DATAUM"]))
                 {
                     r[0]["AKF_AGGIORNARE"] = "S";
                 }
