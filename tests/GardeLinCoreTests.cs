@@ -195,6 +195,21 @@ namespace Tests
             Assert.Equal(6L, Convert.ToInt64(r["AKF_DIMD"]));
         }
 
+        [Fact]
+        public void Index_FolderRemovedByAPathWithSlashes_ItsFilesGoToo()
+        {
+            var copz = new COpzioni();
+            copz.LeggiOpzioni();
+            string loc = TestEnv.NewDir("core-loc");
+            int id = NuovaCartella(copz, loc);
+            DateTime d = DateTime.Now.AddHours(-1);
+            copz.AggiungiFile(id, "L", "C", loc + "\\sub\\dir", d, 0);
+            copz.AggiungiFile(id, "L", "F", loc + "\\sub\\dir\\f.txt", d, 3);
+            copz.AggiungiFile(id, "L", "F", loc + "\\altro.txt", d, 3);
+            copz.EliminaFile(id, loc + "\\sub/dir");
+            Assert.Equal(new[] { "altro.txt" }, copz.t_files.Rows.Cast<DataRow>().Where(x => x.RowState != DataRowState.Deleted).Select(x => x["AKF_FILE"].ToString()));
+        }
+
         // ---- job 7: licence ----------------------------------------------------------------
 
         [Fact]

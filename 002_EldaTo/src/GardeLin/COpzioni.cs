@@ -672,7 +672,7 @@ namespace GardeLin
                     r[0].Delete();
                     if (tipo == "C")
                     {
-                        DataRow[] rr = t_files.Select("AKF_C_ID=" + idcart.ToString() + " AND LEFT(AKF_FILE," + f.Length.ToString() + ")='" + f + "'");
+                        DataRow[] rr = t_files.Select("AKF_C_ID=" + idcart.ToString() + " AND SUBSTRING(AKF_FILE,1," + f.Length.ToString() + ")='" + f + "'");
                         for (int im1 = rr.Length - 1; im1 >= 0; im1 += -1)
                         {
                             rr[im1].Delete();
