@@ -210,6 +210,17 @@ namespace Tests
             Assert.Equal(new[] { "altro.txt" }, copz.t_files.Rows.Cast<DataRow>().Where(x => x.RowState != DataRowState.Deleted).Select(x => x["AKF_FILE"].ToString()));
         }
 
+        [Fact]
+        public void Queue_MoveRequest_BothPathsStoredRelative()
+        {
+            var copz = new COpzioni();
+            copz.LeggiOpzioni();
+            string loc = TestEnv.NewDir("core-loc");
+            int id = NuovaCartella(copz, loc);
+            copz.AggiungiTrasferimento(id, "M", "F", loc + "\\vecchio.txt{[@SOLMEREN]}" + loc + "\\nuovo.txt", 1);
+            Assert.Equal(new[] { "vecchio.txt{[@SOLMEREN]}nuovo.txt" }, DalFile("SELECT AKT_FILE FROM AKT_TRASF WHERE AKT_UD='M'"));
+        }
+
         // ---- job 7: licence ----------------------------------------------------------------
 
         [Fact]

@@ -895,7 +895,7 @@ namespace GardeLin
                     if (n > 0)
                     {
                         f = file.Substring(0, n);
-                        f1 = file.Substring(n + 8);
+                        f1 = file.Substring(n + 13);
                         file = f;
                         f1 = f1.Substring(Loc.Length);
                         if (f1.StartsWith(@"\"))
