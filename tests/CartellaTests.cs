@@ -427,6 +427,22 @@ namespace Tests
         }
 
         [Fact]
+        public void Job4_NoStatusPipe_StateWrittenIntoTheFolderRow()
+        {
+            // No F_Sync, so no pipe server: a folder whose server does not exist (state 8) ends its
+            // start, and its state goes into its row.
+            int id = Cartella("/nessuno", Locale("nopipe"), "U", 999);
+            copz = new COpzioni();
+            copz.LeggiOpzioni();
+            avviate.Add(copz);
+            DataRow row = copz.t_cartelle.Rows.Cast<DataRow>().First(r => Convert.ToInt32(r["AK_ID"]) == id);
+            var c = copz;
+            cartelle[id] = Task.Run(() => new CCartella(row, c));
+            Assert.True(cartelle[id].Wait(20000), "the folder waits for a pipe server");
+            Assert.Equal(new[] { "8|1|Non esiste il server 999" }, Sql(copz, "SELECT AKC_STATO || '|' || AKC_ERRORE || '|' || AKC_MSG FROM AKC_CARTELLE WHERE AK_ID=@p0", id));
+        }
+
+        [Fact]
         public void Job5_Errors_WrongPasswordAndServerDown_ReportedAndRetried_FileRefusedCountedInFE_Errori()
         {
             // A wrong password; a server that is down (started later); a server that refuses every write.

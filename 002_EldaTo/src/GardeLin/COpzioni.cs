@@ -1720,8 +1720,9 @@ namespace GardeLin
                 if (np_client == null)
                 {
                     np_client = new System.IO.Pipes.NamedPipeClientStream("ABKNP");
-                    // Connect has no timeout, so it waits until the pipe server is available.
-                    np_client.Connect();
+                    // Connect waits at most 2 s for the pipe server. Without it the status goes into
+                    // the folder row below.
+                    np_client.Connect(2000);
                 }
 
                 StreamWriter sw = new StreamWriter(np_client);
