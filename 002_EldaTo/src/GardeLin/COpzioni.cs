@@ -97,9 +97,11 @@ namespace GardeLin
             catch (Exception ex)
             {
                 // If the database cannot be opened, every table is rebuilt from scratch, so all
-                // stored settings, folders and file index rows are lost.
+                // stored settings, folders and file index rows are lost. CreaDB(0) reopens the
+                // connection itself.
                 CreaDB(0);
-                sq.Open();
+                if (sq.State != ConnectionState.Open)
+                    sq.Open();
             }
 
             try
