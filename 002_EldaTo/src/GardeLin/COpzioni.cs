@@ -1411,6 +1411,7 @@ namespace GardeLin
             NumICO = 0;
             LPSHFOLDERCUSTOMSETTINGS f;
             f = default(LPSHFOLDERCUSTOMSETTINGS);
+            f.dwSize = (uint)Marshal.SizeOf(f);
             f.dwMask = 20u;
             if (tipo == 0)
             {
