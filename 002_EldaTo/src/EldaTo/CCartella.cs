@@ -4,6 +4,7 @@ using System.Data;
 using System.IO;
 using System.Data.SQLite;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using GardeLin;
 
 
@@ -172,6 +173,7 @@ namespace EldaTo
         /// nel tentativo precedente
         /// 
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void AnalisiFileBloccati()
         {
             DateTime da1, da2;
@@ -440,6 +442,7 @@ namespace EldaTo
             fl_watcher = true;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void FSW_OnRenamed(object sender, RenamedEventArgs e)
         {
             if (e.FullPath.IndexOf("desktop.ini") >= 0)
@@ -678,6 +681,7 @@ namespace EldaTo
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void OnDeleted(object sender, FileSystemEventArgs e)
         {
             if (Path.GetFileName(e.FullPath).ToLower() == "desktop.ini")
@@ -724,7 +728,16 @@ namespace EldaTo
 
                 if (GetSharedVariable() == false)
                 {
-                    SyncNow();
+                    try
+                    {
+                        SyncNow();
+                    }
+                    catch
+                    {
+                        // As after a failed pass: the shared flag is released, so transfers run again.
+                        SetSharedVariable(false);
+                        throw;
+                    }
                 }
 
             }
@@ -926,6 +939,9 @@ namespace EldaTo
         /// Sincronizzazione logica
         /// </summary>
         /// <param name="cartella"></param>
+        // The pass and the watcher's handlers, which run on the watcher's thread, change the same
+        // tables: they are synchronized on this folder, so they run one at a time.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void SincronizzaCartella(string cartella)
         {
 
@@ -2073,10 +2089,18 @@ namespace EldaTo
             string gfil="";
             int ndone = 0;
             int cnt = 0;
-            // The flag is static, so while it is true no CCartella instance starts another SyncNow
-            // through the guarded call sites. It is cleared at the end of this method, or by
-            // Sincronizza when the pass fails.
-            SetSharedVariable(true);
+            // The flag is static, so while it is true no CCartella instance starts another SyncNow.
+            // It is tested and set under its lock in one step, so two threads that both found it
+            // false do not both run. It is cleared at the end of this method, or when the pass
+            // (Sincronizza) or OnDeleted's run fails.
+            lock (__sharedVariableLock)
+            {
+                if (fl_sync)
+                {
+                    return false;
+                }
+                fl_sync = true;
+            }
             dv.RowFilter = "AKT_C_ID="+id_cart.ToString()+" AND AKT_FATTO='N'";
             if (dv.Count > 0)
             {
