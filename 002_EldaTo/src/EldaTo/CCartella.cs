@@ -519,8 +519,8 @@ namespace EldaTo
                     if (ts.TotalMinutes > 1)
                     {
                         // A nonzero g_watcher makes LeggiCartellaLocale return at once, so local
-                        // scanning stops until SyncNow has carried out this rename and clears the
-                        // field.
+                        // scanning stops until SyncNow has carried out this rename, or finds no
+                        // rename pending any more, and clears the field.
                         g_watcher = 1;
                         copz.WriteLog(0, "Watcher", "File Renamed: {" + e.OldFullPath + "} " + e.FullPath+" - ext= ["+Path.GetExtension(e.FullPath)+"]");
                         AggiungiTrasferimento2(id_cart, "M", "F", 0, e.OldFullPath + "{[@SOLMEREN]}" + e.FullPath, 1, "REN",tc_trasf);
@@ -2641,6 +2641,12 @@ namespace EldaTo
             a_tr.Update(tc_trasf);
             tc_trasf.Rows.Clear();
             a_tr.Fill(tc_trasf);
+            // A watcher rename that was never queued (refused as a duplicate) or that has failed for
+            // good is no longer pending: local scanning, which it suspended, starts again.
+            if (tc_trasf.Select("AKT_C_ID=" + id_cart.ToString() + " AND AKT_UD='M'").Length == 0)
+            {
+                g_watcher = 0;
+            }
             // The shared flag is released here, after the final write and reload.
             SetSharedVariable(false);
 			return true;
