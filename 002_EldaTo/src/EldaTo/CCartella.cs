@@ -1546,7 +1546,7 @@ namespace EldaTo
                     {
                         if (dorsato[k].nome.IndexOf("%23") > 0)
                         {
-                            dorsato[k].nome.Replace("%23", "#");
+                            dorsato[k].nome = dorsato[k].nome.Replace("%23", "#");
                         }
                         AggiungiFileMP(id_cart, "C", "F", cartella + "/" + dorsato[k].nome, dorsato[k].lastmodified, dorsato[k].Lenght, g_serv.g_pref);
                     }
