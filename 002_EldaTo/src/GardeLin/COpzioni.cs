@@ -1724,7 +1724,7 @@ namespace GardeLin
                 {
                     np_client = new System.IO.Pipes.NamedPipeClientStream("ABKNP");
                     // Connect waits at most 2 s for the pipe server. Without it the status goes into
-                    // the folder row below.
+                    // the folder row below, and the next call tries to connect again.
                     np_client.Connect(2000);
                 }
 
@@ -1740,6 +1740,7 @@ namespace GardeLin
             }
             catch (Exception ex)
             {
+                np_client = null;
                 try
                 {
                     int i = LeggiRigaCartella(idc);
