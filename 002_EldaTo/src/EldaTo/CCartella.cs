@@ -3155,7 +3155,7 @@ namespace EldaTo
                      */
                     if (tipo == "D")
                     {
-                        DataRow idrdel = tc_trasf.Rows.Find(tre[0][0]);
+                        DataRow idrdel = tre[0];
                         if (idrdel != null)
                         {
                             idrdel.Delete();
