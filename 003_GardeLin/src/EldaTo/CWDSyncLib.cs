@@ -1044,6 +1044,13 @@ namespace EldaTo
                             if (!DentroCartella(locdir, locdir + "\\" + onlyfil))
                                 throw new UnauthorizedAccessException("Path outside folder: " + onlyfil);
                             var res = client.GetRawFile(copz.g_server + rmdir + "/" + onlyfil).Result;
+                            // A refused download goes to the error handling below, as a refused
+                            // upload does, and its error body does not overwrite the local file.
+                            if (res.IsSuccessful == false)
+                            {
+                                res.Dispose();
+                                throw new Exception("Download refused: " + res.StatusCode.ToString() + " " + res.Description);
+                            }
                             // The body is copied in blocks of 58192 bytes. FileMode.Create
                             // overwrites any existing local file.
                             byte[] buffer = new byte[58192];
