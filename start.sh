@@ -7,15 +7,15 @@ set -eu
 cd "$(dirname "$0")"
 prog=$1; shift
 case "$prog" in
-  mitevex) proj=001_MiteVex/MiteVex.csproj;;
-  gardelin) proj=003_GardeLin/GardeLin.csproj;;
+  mitevex) proj=MiteVex/MiteVex.csproj;;
+  gardelin) proj=GardeLin/GardeLin.csproj;;
   *) echo "usage: bash start.sh mitevex|gardelin [ARGS]"; exit 2;;
 esac
 dotnet build "$proj" -v q -nologo > /tmp/start-build.log || { cat /tmp/start-build.log; exit 1; }
 bash .ci/servers.sh
 case "$prog" in
-  mitevex) dir=${RUN_DIR:-/tmp/mitevex-run}; mkdir -p "$dir"; cp -n 001_MiteVex/bin/Debug/net48/* "$dir/"; exe=$dir/MiteVex.exe;;
-  gardelin) dir=$PWD/003_GardeLin/bin/Debug/net48; exe=$dir/GardeLin.exe;;
+  mitevex) dir=${RUN_DIR:-/tmp/mitevex-run}; mkdir -p "$dir"; cp -n MiteVex/bin/Debug/net48/* "$dir/"; exe=$dir/MiteVex.exe;;
+  gardelin) dir=$PWD/GardeLin/bin/Debug/net48; exe=$dir/GardeLin.exe;;
 esac
 x=""; [ -n "${DISPLAY:-}" ] || x="xvfb-run -a"
 export MONO_IOMAP=all
