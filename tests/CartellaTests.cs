@@ -22,7 +22,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Issue 6: each folder's sync (CCartella, through CServerCloud) against the WebDAV server.
+    /// Each folder's sync (CCartella, through CServerCloud) against the WebDAV server.
     /// Each test has an options database of its own (a fresh XDG_DATA_HOME), saves servers and
     /// folders through COpzioni.SalvaOpzioni as the options window does, and starts the folders as
     /// F_Sync.AvviaSincronizzazioni does. The states that COpzioni.AggiornaStatoCartella sends to
@@ -249,10 +249,10 @@ namespace Tests
                 Assert.Fail("a folder's sync failed: " + t.Exception);
         }
 
-        // ------------------------------------------------------------------ the jobs
+        // ------------------------------------------------------------------ the tests
 
         [Fact]
-        public void Job1_Upload_NewFilesAndNestedFolders_ChangedFileSentAgain_LocalDeletionDeletedOnServer()
+        public void Upload_NewFilesAndNestedFolders_ChangedFileSentAgain_LocalDeletionDeletedOnServer()
         {
             string rem = Remota("up", out string cloud);
             string loc = Locale("up");
@@ -284,7 +284,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job2_Download_NewFilesAndFoldersWithServerDates_ServerDeletionRemovedLocally_MissingServerIsState8()
+        public void Download_NewFilesAndFoldersWithServerDates_ServerDeletionRemovedLocally_MissingServerIsState8()
         {
             string rem = Remota("down", out string cloud);
             string loc = Locale("down");
@@ -322,7 +322,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job3_BothWays_ChangesOnBothSidesMeet_WatcherRenameBecomesServerRename()
+        public void BothWays_ChangesOnBothSidesMeet_WatcherRenameBecomesServerRename()
         {
             string rem = Remota("ud", out string cloud);
             string loc = Locale("ud");
@@ -352,7 +352,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job4_FSync_FolderGridShowsStates_EventsGridShowsUploadDownloadDelRename()
+        public void FSync_FolderGridShowsStates_EventsGridShowsUploadDownloadDelRename()
         {
             // A folder both ways with work on both sides, and one with a wrong password.
             string rem = Remota("stato", out string cloud);
@@ -427,7 +427,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job4_NoStatusPipe_StateWrittenIntoTheFolderRow()
+        public void NoStatusPipe_StateWrittenIntoTheFolderRow()
         {
             // No F_Sync, so no pipe server: a folder whose server does not exist (state 8) ends its
             // start, and its state goes into its row.
@@ -443,7 +443,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job5_Errors_WrongPasswordAndServerDown_ReportedAndRetried_FileRefusedCountedInFE_Errori()
+        public void Errors_WrongPasswordAndServerDown_ReportedAndRetried_FileRefusedCountedInFE_Errori()
         {
             // A wrong password; a server that is down (started later); a server that refuses every write.
             string rem1 = Remota("pwd", out string cloud1), loc1 = Locale("pwd");
@@ -496,7 +496,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job6_ApiListing_CloudSideReadFromJson_NoApiFallsBackToWebDav()
+        public void ApiListing_CloudSideReadFromJson_NoApiFallsBackToWebDav()
         {
             // Files on the server; the listing names only some of them, with dates of its own.
             string rem = Remota("api", out string cloud), loc = Locale("api");

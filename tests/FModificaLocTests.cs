@@ -13,7 +13,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// F_ModificaLoc (issue 8): one file of the WebDAV server opened from its URL, as Program.Main
+    /// F_ModificaLoc: one file of the WebDAV server opened from its URL, as Program.Main
     /// starts it (mono GardeLin.exe URL MODE), or created as Main creates it where a test must type
     /// or read the window.
     /// The desktop's opener is a script named xdg-open first on PATH: it logs the file it gets and,

@@ -19,7 +19,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Issue 7: the options window, opened as Program opens it for /O, on an options database of
+    /// The options window, opened as Program opens it for /O, on an options database of
     /// its own (a fresh XDG_DATA_HOME) and the WebDAV server of .ci/servers.sh.
     /// </summary>
     public class FOpzioniTests : IDisposable

@@ -20,7 +20,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Issue 5, jobs 1 to 6: F_Sync as Program starts it, on an options database of its own (a fresh
+    /// F_Sync as Program starts it, on an options database of its own (a fresh
     /// XDG_DATA_HOME, which is LocalApplicationData under Mono) and the WebDAV server of .ci/servers.sh.
     /// </summary>
     public class FSyncTests : IDisposable

@@ -16,7 +16,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Issue 5, jobs 7 and 8: the licence (refused by a licence server that does not answer, the
+    /// The licence (refused by a licence server that does not answer, the
     /// program stays free) and the stored passwords (encrypted in the options database, plain in
     /// memory), and COpzioni's file index and transfer queue in that database. Each test has an
     /// options database of its own (a fresh XDG_DATA_HOME, under which COpzioni makes
@@ -78,10 +78,10 @@ namespace Tests
             return r;
         }
 
-        // ---- job 8: stored passwords ----------------------------------------------------------
+        // ---- stored passwords ---------------------------------------------------------------
 
         [Fact]
-        public void Job8_ServerSavedThroughSalvaOpzioni_PasswordEncryptedInDb_PlainWhenRead()
+        public void ServerSavedThroughSalvaOpzioni_PasswordEncryptedInDb_PlainWhenRead()
         {
             const string psw = "s3cret Pässword!";
             var copz = new COpzioni();
@@ -129,7 +129,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job8_C_Crypta_DecryptUndoesEncrypt_OnlyWithTheKey()
+        public void C_Crypta_DecryptUndoesEncrypt_OnlyWithTheKey()
         {
             var c = new C_Crypta();
             string a = c.Encrypt("password", "key-1");
@@ -146,7 +146,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job8_SavingServersFails_ErrorReachesCaller_PasswordsStayPlain()
+        public void SavingServersFails_ErrorReachesCaller_PasswordsStayPlain()
         {
             var copz = new COpzioni();
             copz.LeggiOpzioni();
@@ -221,10 +221,10 @@ namespace Tests
             Assert.Equal(new[] { "vecchio.txt{[@SOLMEREN]}nuovo.txt" }, DalFile("SELECT AKT_FILE FROM AKT_TRASF WHERE AKT_UD='M'"));
         }
 
-        // ---- job 7: licence ----------------------------------------------------------------
+        // ---- licence -----------------------------------------------------------------------
 
         [Fact]
-        public void Job7_LicenceServer_RefusesEveryCall()
+        public void LicenceServer_RefusesEveryCall()
         {
             var ds = new DS_SOLMEREN();
             var ta = new GardeLin.DS_SOLMERENTableAdapters.AK_INSTALLAZIONITableAdapter();
@@ -249,7 +249,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job7_b_attiva_OpensF_AttivaDORSATO_ActivationRefused_ProgramStaysFree()
+        public void b_attiva_OpensF_AttivaDORSATO_ActivationRefused_ProgramStaysFree()
         {
             string msg01 = Res.GetString("FAtt.msg01");
             string msg02 = Res.GetString("FAtt.msg02");
