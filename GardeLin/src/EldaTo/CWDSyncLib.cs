@@ -115,8 +115,6 @@ namespace EldaTo
             }
             catch(Exception ex)
             {
-                string msg = ex.Message;
-                string hresult = "0x" + ex.HResult.ToString();
             }
         }
         /// <summary>
@@ -502,9 +500,8 @@ namespace EldaTo
                     // are compared.
                     for (int iw = 0; iw < localdirs.Length; iw++)
                     {
-                        string nomecart = localdirs[iw];
                         di = new FileInfo(localdirs[iw]);
-                        nomecart = di.Name;
+                        string nomecart = di.Name;
                         DirectoryInfo di2 = new DirectoryInfo(localdirs[iw]);
                         DataRow r01 = copz.AggiungiFile(id_cart, "L", "D", localdirs[iw], di2.LastWriteTime, 0);
                         // Local sub-folders are walked with the same direction even if they are
@@ -521,7 +518,6 @@ namespace EldaTo
                 {
                     for (int i = 0; i < localfiles.Length; i++)
                     {
-                        buff = localfiles[i];
                         di = new FileInfo(localfiles[i]);
                         // Hidden files, such as desktop.ini, are never uploaded.
                         if (di.Attributes.HasFlag(FileAttributes.Hidden))
@@ -748,9 +744,8 @@ namespace EldaTo
                                         bool remotenotfound = false;
                                         for (int i = 0; i < localfiles.Length; i++)
                                         {
-                                            string buff1 = localfiles[i];
                                             di = new FileInfo(localfiles[i]);
-                                            buff1 = di.Name;
+                                            string buff1 = di.Name;
                                             notexist = true;
 
                                             if (buff == pref + buff1)
@@ -918,7 +913,6 @@ namespace EldaTo
                 if (locdir == null)
                     return;
                 copz.SetIcon2(locdir, tipo);
-                string rootfol = System.IO.Path.GetDirectoryName(locdir);
             }
             catch { }
         }
@@ -961,8 +955,7 @@ namespace EldaTo
                 {
                     dr = copz.t_trasf.Rows[i];
                     dr["AKT_FATTO"] = "E";
-                    int rr1 = -1;
-                    rr1 = copz.LeggiRigaCartella(Convert.ToInt32(dr["AKT_C_ID"]));
+                    int rr1 = copz.LeggiRigaCartella(Convert.ToInt32(dr["AKT_C_ID"]));
                     onlyfil = dr["AKT_FILE"].ToString();
                     // A row with no file name cannot be acted on, so it is marked done and
                     // skipped.
@@ -1370,7 +1363,6 @@ namespace EldaTo
                 return false;
             }
             client.Dispose();
-            client = null;
             System.Windows.Forms.MessageBox.Show("Connected succesfully!");
             return true;
         }
@@ -1478,7 +1470,6 @@ namespace EldaTo
             //gestisco il caso che la cartella sia Media manager
             if (folder == "Media manager")
                 return true;
-            ServerWDF wds = new ServerWDF("FTP");
             if (client == null)
             {
                 try
