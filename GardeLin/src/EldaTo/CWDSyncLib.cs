@@ -972,29 +972,25 @@ namespace EldaTo
 
                         if (dr["AKT_UD"].ToString() == "U")
                         {
-                            string onlyfold = onlyfil;
-                            var
-                            response = client.Mkcol(copz.g_server + rmdir + "/" + onlyfold).Result;
+                            var response = client.Mkcol(copz.g_server + rmdir + "/" + onlyfil).Result;
                             this.AggiungiEvento("MKDIR", "Folder created: [" + rmdir + "/" + onlyfil + "]", response.StatusCode.ToString());
                         }
                         if (dr["AKT_UD"].ToString() == "D")
                         {
-                            string onlyfold = onlyfil;
                             // Every local create or remove is refused unless the path stays inside
                             // the synced root. The resulting exception goes to the error handling
                             // below.
-                            if (!DentroCartella(locdir, locdir + "\\" + onlyfold))
+                            if (!DentroCartella(locdir, locdir + "\\" + onlyfil))
                                 throw new UnauthorizedAccessException("Path outside folder: " + onlyfil);
-                            System.IO.Directory.CreateDirectory(locdir + "\\" + onlyfold);
+                            System.IO.Directory.CreateDirectory(locdir + "\\" + onlyfil);
                             this.AggiungiEvento("MKDIR", "Folder created: [" + locdir + "/" + onlyfil + "]", "");
                         }
                         if (dr["AKT_UD"].ToString() == "R")
                         {
-                            string onlyfold = onlyfil;
-                            if (!DentroCartella(locdir, locdir + "\\" + onlyfold))
+                            if (!DentroCartella(locdir, locdir + "\\" + onlyfil))
                                 throw new UnauthorizedAccessException("Path outside folder: " + onlyfil);
-                            ExtensionDeleteToRecycleBin.DirectoryRecycle(locdir + "\\" + onlyfold);
-                            copz.EliminaFile(Convert.ToInt32(dr["AKT_C_ID"]), locdir + "\\" + onlyfold);
+                            ExtensionDeleteToRecycleBin.DirectoryRecycle(locdir + "\\" + onlyfil);
+                            copz.EliminaFile(Convert.ToInt32(dr["AKT_C_ID"]), locdir + "\\" + onlyfil);
                             this.AggiungiEvento("DELDIR", "Folder Deleted: [" + locdir + "/" + onlyfil + "]", "");
                         }
 
