@@ -741,7 +741,7 @@ namespace EldaTo
                                         // size before it is compared, so the next pass has a
                                         // reference date.
                                         DataRow r01 = copz.AggiungiFile(id_cart, "C", "F", buff, System.Convert.ToDateTime(res.LastModifiedDate), (long)res.ContentLength);
-                                        bool remotenotfound = false;
+                                        bool localfound = false;
                                         for (int i = 0; i < localfiles.Length; i++)
                                         {
                                             di = new FileInfo(localfiles[i]);
@@ -750,9 +750,7 @@ namespace EldaTo
 
                                             if (buff == pref + buff1)
                                             {
-                                                // Despite its name, remotenotfound becomes true when
-                                                // a local file of the same name exists.
-                                                remotenotfound = true;
+                                                localfound = true;
                                                 TimeSpan t1 = System.Convert.ToDateTime(res.LastModifiedDate) - di.LastWriteTime;
                                                 // Download is skipped when the local copy is as new
                                                 // as or newer than the server one. Downloads set the
@@ -765,7 +763,7 @@ namespace EldaTo
                                                 }
                                             }
                                         }
-                                        if (remotenotfound == false && r01 != null)
+                                        if (localfound == false && r01 != null)
                                         {
                                             // Only records left untouched by this pass (neither
                                             // Added nor Modified) are checked for a deletion flag.
