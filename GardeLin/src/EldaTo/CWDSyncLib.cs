@@ -29,7 +29,7 @@ namespace EldaTo
             // When the UI culture name is not exactly "it", the thread is set to the culture of
             // that same name. Either way the thread ends with a UI culture that
             // GardeLin.Properties.Resources uses to pick its message strings.
-            if (culture == "it" == false)
+            if (culture != "it")
             {
                 System.Threading.Thread.CurrentThread.CurrentUICulture = System.Globalization.CultureInfo.GetCultureInfo(culture);
             }
