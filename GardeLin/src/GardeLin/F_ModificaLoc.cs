@@ -70,9 +70,8 @@ namespace GardeLin
             if (!Directory.Exists(g_appdata)) Directory.CreateDirectory(g_appdata);
             try
             {
-                string link = "";
+                string link = "cloud.example";
                 int x = g_file.LastIndexOf('/');
-                link = "cloud.example";
                 try
                 {
                     if (x >= 0) link = g_file.Substring(0, x);
@@ -149,7 +148,6 @@ namespace GardeLin
                 {
                     sb_api.Visible = false;
                     gc_par.Visible = true;
-                    string[] tok = g_file.Split('/');
                 }));
             }
         }
@@ -286,7 +284,6 @@ namespace GardeLin
                 bool fl_inuse = false;
                 for (int i = 0; i < 10; i++)
                 {
-                    fl_inuse = true;
                     fl_inuse = IsFileInUse(aa_file);
                     if (fl_inuse) break;
                     Thread.Sleep(1000);
@@ -303,10 +300,8 @@ namespace GardeLin
                 Application.DoEvents();
                 Application.DoEvents();
                 fl_inuse = true;
-                string pn = Path.GetFileNameWithoutExtension(aa_file);
                 while (fl_inuse)
                 {
-                    fl_inuse = false;
                     fl_inuse = IsFileInUse(aa_file);
                     if (fl_inuse)
                     {
@@ -344,12 +339,9 @@ namespace GardeLin
         async Task<bool> Pwd_Lock(string file, bool lock_unlock)
         {
             bool fl_ok = true;
-            string webServiceUrl = @"https://generic.example:8080/";
-            webServiceUrl = @"https://api.example/";
-            string link = "";
-            string link2 = "cloud.example";
+            string webServiceUrl = @"https://api.example/";
             int x = g_file.LastIndexOf('/');
-            link = g_file.Substring(0, x);
+            string link = g_file.Substring(0, x);
             try
             {
                 Invoke(new MethodInvoker(delegate
@@ -363,7 +355,7 @@ namespace GardeLin
             if (lk.StartsWith("https")) lk = lk.Substring(8);
             if (lk.EndsWith("/")) lk = lk.Substring(0, lk.Length - 1);
             x = lk.IndexOf('/');
-            link2 = x >= 0 ? lk.Substring(0, x) : lk;
+            string link2 = x >= 0 ? lk.Substring(0, x) : lk;
             if (lock_unlock)
                 webServiceUrl = webServiceUrl + "lock/";
             else
@@ -394,7 +386,6 @@ namespace GardeLin
             if (g_ext_utente != "") uid = g_ext_utente;
 
             var content = new StringContent("{\"kamzanurl\":\"" + link2.ToLower() + "\",\"userid\":\"" + uid + "\",\"mode\":\"" + md + "\",\"fileid\":\"" + fileid + "\"}", Encoding.UTF8, "application/json");
-            DateTime d1 = DateTime.Now;
             string lun = " /lock ";
             if (!lock_unlock) lun = " /unlock ";
             HttpResponseMessage response = null;
@@ -417,7 +408,6 @@ namespace GardeLin
                 httpClient.Dispose();
                 return false;
             }
-            TimeSpan dif = DateTime.Now - d1;
             if (response.StatusCode != HttpStatusCode.OK)
             {
                 try
@@ -451,14 +441,6 @@ namespace GardeLin
         async Task<bool> Pwd_Patch(string file, bool sr)
         {
             Uri uri = new Uri(file);
-            var options = new PropfindParameters
-            {
-                Headers = new List<KeyValuePair<string, string>>
-                {
-                    new KeyValuePair<string, string>("Depth", "1"),
-                    new KeyValuePair<string, string>("Content-Type", "application/xml")
-                }
-            };
             var propFindParameters = new PropfindParameters
             {
                 Headers = new List<KeyValuePair<string, string>>
@@ -571,8 +553,7 @@ namespace GardeLin
             bool ok = true;
             FileStream binfile = null;
             WebDavStreamResponse response = null;
-            string temp = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            temp = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+            string temp = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             try
             {
                 Uri uri = new Uri(file);
