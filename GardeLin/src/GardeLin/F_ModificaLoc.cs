@@ -369,7 +369,7 @@ namespace GardeLin
             httpClient.DefaultRequestHeaders.Add("token", "<API_TOKEN>");
 
             httpClient.DefaultRequestHeaders.Add("accept", "application/json");
-            httpClient.Timeout = new TimeSpan(0,0,0,0,-1);
+            httpClient.Timeout = Timeout.InfiniteTimeSpan;
             string uid = t_user.Text.ToLower();
             string md = "V";
             if (g_tipomod == "/M") md = "M";
