@@ -47,7 +47,7 @@ namespace GardeLin
 
         private void F_ModificaLoc_Load(object sender, EventArgs e)
         {
-            Text = "DORSATO Zalvilix Client - Ver. " + Application.ProductVersion.ToString();
+            Text = "DORSATO Zalvilix Client - Ver. " + Application.ProductVersion;
             if (fl_log)
             {
                 copz.WriteLog(0, "F_ModificaLoc_Load", "File: <" + g_file + ">" + 

@@ -116,7 +116,7 @@ namespace GardeLin
             }
 
             wds.copz = copz;
-            this.Text = "DORSATO WebDAV Client - Ver. " + Application.ProductVersion.ToString();
+            this.Text = "DORSATO WebDAV Client - Ver. " + Application.ProductVersion;
             // Leggo log
             copz.LeggiLogDaVisualizzare(1, 0, 1);
             gc_eventi.DataSource = copz.t_logdv;
