@@ -96,7 +96,6 @@ namespace GardeLin
                 this.Close();
                 return;
             }
-            string a = System.IO.Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName);
             // check update
             b_aggiorna.Visibility = BarItemVisibility.Never; ;
             CheckUpdate(sender, e);
@@ -468,7 +467,6 @@ namespace GardeLin
         public bool CheckUpdate (object sender, EventArgs e)
         {
 
-            byte[] bfl = new byte[58192];
             bool aggiorna = false;
             var r = (HttpWebRequest)WebRequest.Create("http://www.vendor.example/app/dorsato/dorsato.txt");
             HttpWebResponse rr = null;
@@ -487,7 +485,6 @@ namespace GardeLin
             System.DateTime adata = DateTime.MinValue;
             if (System.IO.File.Exists("dorsato.txt"))
                 adata = System.IO.File.GetLastWriteTime("dorsato.txt");
-            aggiorna = false;
             if (lastModified > adata)
                 aggiorna = true;
             if (aggiorna)
@@ -589,7 +586,6 @@ namespace GardeLin
 
         private void bw1_ProgressChanged(object sender, ProgressChangedEventArgs e)
         {
-            var p = e.ProgressPercentage;
         }
 
         private void b_clear_ItemClick(object sender, ItemClickEventArgs e)
@@ -724,7 +720,7 @@ namespace GardeLin
                                 string[] dColumns = line.Split(';');
                                 try
                                 {
-                                    var x = Convert.ToInt32(dColumns[0]);
+                                    Convert.ToInt32(dColumns[0]);
                                 }
                                 catch (Exception) 
                                 {
