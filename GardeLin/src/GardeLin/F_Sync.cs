@@ -97,7 +97,7 @@ namespace GardeLin
                 return;
             }
             // check update
-            b_aggiorna.Visibility = BarItemVisibility.Never; ;
+            b_aggiorna.Visibility = BarItemVisibility.Never;
             CheckUpdate(sender, e);
             if (IsDisposed)
             {
@@ -700,7 +700,7 @@ namespace GardeLin
                 var streamWriter = new StreamWriter(namedPipeServerStream);
                 while (true)
                 {
-                    string line = streamReader.ReadLine(); ;
+                    string line = streamReader.ReadLine();
                     if (copz.g_reset)
                     {
                         break;
