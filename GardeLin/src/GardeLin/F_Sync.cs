@@ -732,20 +732,20 @@ namespace GardeLin
                                     {
                                         try
                                         {
-                                            string e2 = dColumns[1];
+                                            string stato = dColumns[1];
                                             switch (dColumns[1])
                                             {
-                                                case "1": e2 = "Connected"; break;  // statoWebDAV
-                                                case "2": e2 = "Connected"; break;  // statoWebDAV+
-                                                case "3": e2 = "Analyzing"; break;
-                                                case "4": e2 = "Sync"; break;      // eseguo
-                                                case "6": e2 = "Idle"; break;      //  attesa
-                                                case "9": e2 = "Stopped"; break; // stop
-                                                default: e2 = dColumns[1]; break;
+                                                case "1": stato = "Connected"; break;  // statoWebDAV
+                                                case "2": stato = "Connected"; break;  // statoWebDAV+
+                                                case "3": stato = "Analyzing"; break;
+                                                case "4": stato = "Sync"; break;      // eseguo
+                                                case "6": stato = "Idle"; break;      //  attesa
+                                                case "9": stato = "Stopped"; break; // stop
+                                                default: stato = dColumns[1]; break;
                                             }
-                                            if (e2 != "Sync")
+                                            if (stato != "Sync")
                                             {
-                                                gv_cartelle.SetRowCellValue(i, "Status", e2);
+                                                gv_cartelle.SetRowCellValue(i, "Status", stato);
                                                 gv_cartelle.SetRowCellValue(i, "IdState", dColumns[1]);
                                             }
 
@@ -755,9 +755,9 @@ namespace GardeLin
                                             {
                                                 if (dColumns[2] == "24")
                                                 {
-                                                    string e3 = gv_cartelle.GetRowCellValue(i, "Protocol").ToString();
-                                                    e3 = e3.Trim() + " WD";
-                                                    gv_cartelle.SetRowCellValue(i, "Protocol", e3);
+                                                    string protocollo = gv_cartelle.GetRowCellValue(i, "Protocol").ToString();
+                                                    protocollo = protocollo.Trim() + " WD";
+                                                    gv_cartelle.SetRowCellValue(i, "Protocol", protocollo);
                                                         
 
                                                 }
