@@ -53,10 +53,10 @@ namespace GardeLin
                 copz.WriteLog(0, "F_ModificaLoc_Load", "File: <" + g_file + ">" + 
                     "\r\nTipomod: " + g_tipomod + 
                     "\r\nFileID: " + g_fileID);
-                string[] i = Environment.GetCommandLineArgs();
-                for (int x = 0; x < i.Length; x++)
+                string[] args = Environment.GetCommandLineArgs();
+                for (int x = 0; x < args.Length; x++)
                 {
-                    copz.WriteLog(0, "F_ModificaLoc_Load", "Args [" + x.ToString() + "] = <" + i[x] + ">");
+                    copz.WriteLog(0, "F_ModificaLoc_Load", "Args [" + x.ToString() + "] = <" + args[x] + ">");
                 }
             }
             gc_par.Visible = false;
