@@ -221,16 +221,16 @@ namespace MiteVex
                     WriteLog("Http: " + fl);
 
                     w2 = new FileStream(fl_appoggio, FileMode.Create);
-                    Stream w4x = (Stream)w3.GetResponseStream();
+                    Stream w4x = w3.GetResponseStream();
 
                     {
                         do
                         {
-                            x2 = (int)w4x.Read(x1, 0, (int)x1.Length);
+                            x2 = w4x.Read(x1, 0, x1.Length);
                             l_dim = (l_dim + x2);
-                            if ((int)(l_dim / 1000000) > l_mess)
+                            if (l_dim / 1000000 > l_mess)
                             {
-                                l_mess = (int)(l_dim / 1000000);
+                                l_mess = l_dim / 1000000;
                                 Application.DoEvents();
 
                             }
@@ -361,16 +361,16 @@ namespace MiteVex
                     WriteLog("Ftp : " + fl);
 
                     w2 = new FileStream(fl_appoggio, FileMode.Create);
-                    Stream w4x = (Stream)resp.GetResponseStream();
+                    Stream w4x = resp.GetResponseStream();
 
                     {
                         do
                         {
-                            x2 = (int)w4x.Read(x1, 0, (int)x1.Length);
+                            x2 = w4x.Read(x1, 0, x1.Length);
                             l_dim = (l_dim + x2);
-                            if ((int)(l_dim / 1000000) > l_mess)
+                            if (l_dim / 1000000 > l_mess)
                             {
-                                l_mess = (int)(l_dim / 1000000);
+                                l_mess = l_dim / 1000000;
                                 Application.DoEvents();
 
                             }
@@ -466,7 +466,7 @@ namespace MiteVex
                 string newPath = "";
                 for (int i = 0; i < l_risposta.Count; i++)
                 {
-                    newPath = (string)l_risposta[i];
+                    newPath = l_risposta[i];
                     if (newPath.Trim() != "")
                     {
                         if (Download3(wbase + cartella + "/" + newPath, Environment.CurrentDirectory + "\\" + cx + "\\" + newPath, 1) != 1)
