@@ -177,8 +177,8 @@ namespace MiteVex
 
         public int Download3(string fr, string fl,int solonuovo)
         {
-            byte[] x1 = new byte[100000000];
-            int x2 = 0;
+            byte[] buffer = new byte[100000000];
+            int letti = 0;
 
 
             string fl_appoggio = "aa.tmp";
@@ -221,24 +221,24 @@ namespace MiteVex
                     WriteLog("Http: " + fl);
 
                     w2 = new FileStream(fl_appoggio, FileMode.Create);
-                    Stream w4x = w3.GetResponseStream();
+                    Stream w_stream = w3.GetResponseStream();
 
                     {
                         do
                         {
-                            x2 = w4x.Read(x1, 0, x1.Length);
-                            l_dim = (l_dim + x2);
+                            letti = w_stream.Read(buffer, 0, buffer.Length);
+                            l_dim = (l_dim + letti);
                             if (l_dim / 1000000 > l_mess)
                             {
                                 l_mess = l_dim / 1000000;
                                 Application.DoEvents();
 
                             }
-                            if (x2 != 0)
+                            if (letti != 0)
                             {
-                                w2.Write(x1, 0, x2);
+                                w2.Write(buffer, 0, letti);
                             }
-                        } while (!(x2 <= 0));
+                        } while (!(letti <= 0));
                         w2.Close();
                         w3.Close();
                         if (File.Exists(fl))
@@ -309,8 +309,8 @@ namespace MiteVex
 
         public int Download_ftp(string fr, string fl, int solonuovo, ICredentials cred)
         {
-            byte[] x1 = new byte[100000000];
-            int x2 = 0;
+            byte[] buffer = new byte[100000000];
+            int letti = 0;
 
 
             string fl_appoggio = "aa.tmp";
@@ -361,24 +361,24 @@ namespace MiteVex
                     WriteLog("Ftp : " + fl);
 
                     w2 = new FileStream(fl_appoggio, FileMode.Create);
-                    Stream w4x = resp.GetResponseStream();
+                    Stream w_stream = resp.GetResponseStream();
 
                     {
                         do
                         {
-                            x2 = w4x.Read(x1, 0, x1.Length);
-                            l_dim = (l_dim + x2);
+                            letti = w_stream.Read(buffer, 0, buffer.Length);
+                            l_dim = (l_dim + letti);
                             if (l_dim / 1000000 > l_mess)
                             {
                                 l_mess = l_dim / 1000000;
                                 Application.DoEvents();
 
                             }
-                            if (x2 != 0)
+                            if (letti != 0)
                             {
-                                w2.Write(x1, 0, x2);
+                                w2.Write(buffer, 0, letti);
                             }
-                        } while (!(x2 <= 0));
+                        } while (!(letti <= 0));
                         w2.Close();
                         resp.Close();
 
