@@ -633,9 +633,9 @@ namespace MiteVex
                     }
                     if (!File.Exists(fileconfig))
                         continue;
-                    StreamReader vvv = new StreamReader(fileconfig);
+                    StreamReader sr_config = new StreamReader(fileconfig);
 
-                    while ((linea = vvv.ReadLine()) != null)
+                    while ((linea = sr_config.ReadLine()) != null)
                     {
                         if (linea.StartsWith("dir="))
                         {
@@ -729,7 +729,7 @@ namespace MiteVex
                             }
                         }
                     }
-                    vvv.Close();
+                    sr_config.Close();
                 }
             }
 
