@@ -16,7 +16,6 @@ namespace MiteVex
         private System.Windows.Forms.Timer timer1;
         private System.ComponentModel.IContainer components = null;
         bool fl_log = false;
-        bool fl_vis = true;
         bool fl_solonuovi = false;
         string programma = "";
         string g_modulo = "";
@@ -84,7 +83,6 @@ namespace MiteVex
                     int fl = Convert.ToInt32(arg[1]);
                     if (fl == 0)
                     {
-                        fl_vis = false;
                         this.Hide();
                         Elabora();
                         AvviaModulo();
