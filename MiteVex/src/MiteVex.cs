@@ -191,7 +191,7 @@ namespace MiteVex
             int l_dim = 0;
             try
             {
-                FileStream w2 = null;
+                FileStream fs_appoggio = null;
                 try
                 {
                     HttpWebRequest w1 = (HttpWebRequest)WebRequest.Create(fr);
@@ -218,7 +218,7 @@ namespace MiteVex
                     Application.DoEvents();
                     WriteLog("Http: " + fl);
 
-                    w2 = new FileStream(fl_appoggio, FileMode.Create);
+                    fs_appoggio = new FileStream(fl_appoggio, FileMode.Create);
                     Stream w_stream = w3.GetResponseStream();
 
                     {
@@ -234,10 +234,10 @@ namespace MiteVex
                             }
                             if (letti != 0)
                             {
-                                w2.Write(buffer, 0, letti);
+                                fs_appoggio.Write(buffer, 0, letti);
                             }
                         } while (!(letti <= 0));
-                        w2.Close();
+                        fs_appoggio.Close();
                         w3.Close();
                         if (File.Exists(fl))
                         {
@@ -293,7 +293,7 @@ namespace MiteVex
 
                     if (x.HResult.ToString("X") != "80131509")
                         WriteLog("Errore in Download3. err2 " + x.HResult.ToString("X") + x.Message + " File Remoto: " + fr);
-                    if (w2 != null) w2.Close();
+                    if (fs_appoggio != null) fs_appoggio.Close();
 
                     return -3;
                 }
@@ -326,7 +326,7 @@ namespace MiteVex
             int l_dim = 0;
             try
             {
-                FileStream w2 = null;
+                FileStream fs_appoggio = null;
                 try
                 {
                     FtpWebRequest w1 = (FtpWebRequest)WebRequest.Create(fr);
@@ -358,7 +358,7 @@ namespace MiteVex
                     Application.DoEvents();
                     WriteLog("Ftp : " + fl);
 
-                    w2 = new FileStream(fl_appoggio, FileMode.Create);
+                    fs_appoggio = new FileStream(fl_appoggio, FileMode.Create);
                     Stream w_stream = resp.GetResponseStream();
 
                     {
@@ -374,10 +374,10 @@ namespace MiteVex
                             }
                             if (letti != 0)
                             {
-                                w2.Write(buffer, 0, letti);
+                                fs_appoggio.Write(buffer, 0, letti);
                             }
                         } while (!(letti <= 0));
-                        w2.Close();
+                        fs_appoggio.Close();
                         resp.Close();
 
                         string l_file_spostamento = Path.GetDirectoryName(fl) + "\\" + Path.GetFileNameWithoutExtension(fl) + "." + DateTime.Now.ToString("AUyyyyMMddHHmm");
@@ -414,7 +414,7 @@ namespace MiteVex
                 catch (Exception x)
                 {
                     WriteLog("Errore in Download_ftp. err2 " + x.Message);
-                    if (w2 != null) w2.Close();
+                    if (fs_appoggio != null) fs_appoggio.Close();
                 }
 
             }
