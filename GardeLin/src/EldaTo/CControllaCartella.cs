@@ -52,12 +52,10 @@ namespace EldaTo
             {
                 return;
             }
-            int d = e.FullPath.IndexOf("desktop.ini");
         }
 
         private void OnCreated(object sender, FileSystemEventArgs e)
         {
-            int d = e.FullPath.IndexOf("desktop.ini");
         }
 
         private void OnDeleted(object sender, FileSystemEventArgs e)
