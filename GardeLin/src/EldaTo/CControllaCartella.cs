@@ -4,10 +4,7 @@ using System.IO;
 
 namespace EldaTo
 {
-    using EldaTo;
     using WebDav;
-    using System;
-    using System.IO;
     using DevExpress.XtraTreeList;
     using static EldaTo.CWDSyncLib;
 
