@@ -17,9 +17,9 @@ namespace EldaTo
         /// <summary>
         /// The given type replaces the default "WD".
         /// </summary>
-        public ServerWDF(string g_tipo) 
+        public ServerWDF(string tipo) 
         {
-            this.g_tipo = g_tipo;
+            g_tipo = tipo;
         }
     }
 
