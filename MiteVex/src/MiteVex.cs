@@ -109,9 +109,8 @@ namespace MiteVex
                    Process.Start(g_modulo);
         }
 
-        int CheckUpdate(string w_file, string l_file, bool rinomina)
+        int CheckUpdate(string w_file, string l_file_destinazione, bool rinomina)
         {
-            string l_file_destinazione = l_file;
 
 
             HttpWebRequest wd = (HttpWebRequest)WebRequest.Create(w_file);
