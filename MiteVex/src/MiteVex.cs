@@ -430,7 +430,7 @@ namespace MiteVex
 
         }
 
-        void DownloadDir(string cartella, string cx, string filtro)
+        void DownloadDir(string cartella, string cartella_locale, string filtro)
         {
             try
             {
@@ -451,11 +451,11 @@ namespace MiteVex
                 StreamReader sr = new StreamReader(response.GetResponseStream(), System.Text.Encoding.Default);
                 List<string> l_risposta = new List<string>();
 
-                string tt = sr.ReadLine();
-                while (tt != null)
+                string riga = sr.ReadLine();
+                while (riga != null)
                 {
-                    l_risposta.Add(tt.Trim());
-                    tt = sr.ReadLine();
+                    l_risposta.Add(riga.Trim());
+                    riga = sr.ReadLine();
                 }
                 sr.Close();
                 response.Close();
@@ -466,9 +466,9 @@ namespace MiteVex
                     newPath = l_risposta[i];
                     if (newPath.Trim() != "")
                     {
-                        if (Download3(wbase + cartella + "/" + newPath, Environment.CurrentDirectory + "\\" + cx + "\\" + newPath, 1) != 1)
+                        if (Download3(wbase + cartella + "/" + newPath, Environment.CurrentDirectory + "\\" + cartella_locale + "\\" + newPath, 1) != 1)
                         {
-                            Download_ftp(fbase + cartella + "/" + newPath, Environment.CurrentDirectory + "\\" + cx + "\\" + newPath, 1, w1.Credentials);
+                            Download_ftp(fbase + cartella + "/" + newPath, Environment.CurrentDirectory + "\\" + cartella_locale + "\\" + newPath, 1, w1.Credentials);
                         }
                     }
                 }
