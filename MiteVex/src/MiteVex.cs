@@ -529,10 +529,10 @@ namespace MiteVex
 
             if (arg.Length < 99)
             {
-                string p_folder = "MiteVex.par";
-                if (File.Exists(p_folder))
+                string p_file = "MiteVex.par";
+                if (File.Exists(p_file))
                 {
-                    StreamReader file_par = new StreamReader(p_folder);
+                    StreamReader file_par = new StreamReader(p_file);
                     cartella = file_par.ReadLine();
                     fileconfig = file_par.ReadLine();
                     try
