@@ -460,15 +460,15 @@ namespace MiteVex
                 sr.Close();
                 response.Close();
 
-                string newPath = "";
+                string nomefile = "";
                 for (int i = 0; i < l_risposta.Count; i++)
                 {
-                    newPath = l_risposta[i];
-                    if (newPath.Trim() != "")
+                    nomefile = l_risposta[i];
+                    if (nomefile.Trim() != "")
                     {
-                        if (Download3(wbase + cartella + "/" + newPath, Environment.CurrentDirectory + "\\" + cartella_locale + "\\" + newPath, 1) != 1)
+                        if (Download3(wbase + cartella + "/" + nomefile, Environment.CurrentDirectory + "\\" + cartella_locale + "\\" + nomefile, 1) != 1)
                         {
-                            Download_ftp(fbase + cartella + "/" + newPath, Environment.CurrentDirectory + "\\" + cartella_locale + "\\" + newPath, 1, w1.Credentials);
+                            Download_ftp(fbase + cartella + "/" + nomefile, Environment.CurrentDirectory + "\\" + cartella_locale + "\\" + nomefile, 1, w1.Credentials);
                         }
                     }
                 }
