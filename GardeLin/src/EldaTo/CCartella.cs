@@ -37,19 +37,19 @@ namespace EldaTo
         /// Static and shared by every folder. It is read and written only through the lock below.
         /// </summary>
         static public bool fl_sync = false;
-        static public object __sharedVariableLock = new object();
+        static public object fl_sync_lock = new object();
 
-        public static void SetSharedVariable(bool tf)
+        public static void SetFlSync(bool tf)
         {
-            lock(__sharedVariableLock)
+            lock(fl_sync_lock)
             {
                 fl_sync = tf;
             }
         }
 
-        public static bool GetSharedVariable()
+        public static bool GetFlSync()
         {
-            lock(__sharedVariableLock)
+            lock(fl_sync_lock)
             {
                 return fl_sync;
             }
@@ -356,7 +356,7 @@ namespace EldaTo
                             // loop has ended.
                             copz.g_reset = true;
                             fl_restart = true;
-                            SetSharedVariable(false);
+                            SetFlSync(false);
                         }
 
 
@@ -726,7 +726,7 @@ namespace EldaTo
                 
                 AggiungiTrasferimento2(id_cart, "r", tipo, num, fn, 1, "W-DEL",tc_trasf);
 
-                if (GetSharedVariable() == false)
+                if (GetFlSync() == false)
                 {
                     try
                     {
@@ -735,7 +735,7 @@ namespace EldaTo
                     catch
                     {
                         // As after a failed pass: the shared flag is released, so transfers run again.
-                        SetSharedVariable(false);
+                        SetFlSync(false);
                         throw;
                     }
                 }
@@ -1051,7 +1051,7 @@ namespace EldaTo
             {
                 g_volta++;
             }
-            if (GetSharedVariable() == false)
+            if (GetFlSync() == false)
             {
                 SyncNow();
             }
@@ -1154,7 +1154,7 @@ namespace EldaTo
                     if (nusc > 1000)
                     {
                         nusc = 0;
-                        if (GetSharedVariable() == false)
+                        if (GetFlSync() == false)
                         {
                             SyncNow();
                         }
@@ -2083,7 +2083,7 @@ namespace EldaTo
         {
             // Runs the queued transfers for this folder. It is called from the scan loop, from
             // OnDeleted and every 1000 files during analysis, and callers first check
-            // GetSharedVariable() so that a run already in progress in any folder is not entered
+            // GetFlSync() so that a run already in progress in any folder is not entered
             // again.
             DataView dv = tc_trasf.DefaultView;
             string gfil="";
@@ -2093,7 +2093,7 @@ namespace EldaTo
             // It is tested and set under its lock in one step, so two threads that both found it
             // false do not both run. It is cleared at the end of this method, or when the pass
             // (Sincronizza) or OnDeleted's run fails.
-            lock (__sharedVariableLock)
+            lock (fl_sync_lock)
             {
                 if (fl_sync)
                 {
@@ -2648,7 +2648,7 @@ namespace EldaTo
                 g_watcher = 0;
             }
             // The shared flag is released here, after the final write and reload.
-            SetSharedVariable(false);
+            SetFlSync(false);
 			return true;
         }
 
