@@ -115,7 +115,6 @@ namespace EldaTo
             }
             catch (Exception e)
             {
-                int i = e.HResult;
                 copz.AggiungiEvento(id_cart, 2, "Lettura Files", e.Message, "");
                 // Only this one error code rebuilds the database through CreaDB(5). Other read
                 // errors log an event and continue with an empty files table.
@@ -136,10 +135,8 @@ namespace EldaTo
             {
                 a_tr.Fill(tc_trasf);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                int i = e.HResult;
-
             }
             cb_tr = new SQLiteCommandBuilder(a_tr);
 
@@ -312,7 +309,6 @@ namespace EldaTo
                 return;
             }
 
-            int ntentativi = 0;
             string tipo_sync = g_dr["AKC_TIPOSYNC"].ToString();
             g_folder_primario = g_dr["AKC_CLOC"].ToString();
             while (!copz.g_reset)
@@ -399,14 +395,13 @@ namespace EldaTo
                 stato = 2;
                 copz.AggiornaStatoCartella(id_cart, 2, err_status, Errore, g_volta.ToString() + " Connesso");
                 System.Threading.Thread.Sleep(500);
-                ntentativi++;
 
             }
 
             // Pending transfers are written once more before the folder reports state 9.
             try
             {
-                int n = a_tr.Update(tc_trasf);
+                a_tr.Update(tc_trasf);
             }
             catch
             {
@@ -953,18 +948,11 @@ namespace EldaTo
             {
                 LeggiCartellaLocale(cartella);
 
-                if (p_num < tc_files.Rows.Count)
-                {
-                    int ix = p_num;
-                }
                 copz.AggiornaStatoCartella(id_cart, 1, 0, p_fase + ": " + tc_files.Rows.Count.ToString() + " / " + tc_files.Rows.Count.ToString(), g_volta.ToString() + " Connesso");
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string msg = e.Message;
-
-
             }
             TimeSpan t1 = DateTime.Now - d1;
             tempi = "Loc: " + t1.ToString(tsformat) + ";";
@@ -1072,10 +1060,8 @@ namespace EldaTo
                 {
                     a_tr.Fill(tc_trasf);
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
-                    int i = e.HResult;
-
                 }
             }
             catch { }
@@ -2604,8 +2590,7 @@ namespace EldaTo
                                 // rewritten to the new one before the old folder row is removed.
                                 AggiornaFilesDopoRinomina(id_cart, org, dst);
                                 EliminaFile(Convert.ToInt32(dr["AKT_C_ID"]), g_locdir + "\\" + org);
-                                DirectoryInfo t_d1 = null;
-                                t_d1 = new DirectoryInfo(g_locdir + "\\" + dst);
+                                DirectoryInfo t_d1 = new DirectoryInfo(g_locdir + "\\" + dst);
                                 AggiungiFileMP(Convert.ToInt32(g_dr["AK_ID"]), "L", "D", g_locdir + "\\" + dst, t_d1.LastWriteTime, 0, "");
 
                                 copz.AggiungiEvento(id_cart, 1, "RENAME", "Rename Folder: [" + org + "] - " + dst, "Ok");
@@ -2757,9 +2742,7 @@ namespace EldaTo
         public void EliminaFile(int idcart, string file)
         {
             string g_loc = g_locdir;
-            string g_rem = g_remdir;
-            string fn = "";
-            fn = file.Substring(g_loc.Length);
+            string fn = file.Substring(g_loc.Length);
             if (fn.StartsWith("\\")) fn = fn.Substring(1);
             if (fn.StartsWith("\\")) fn = fn.Substring(1);
             // Single quotes are doubled because the name goes into a DataTable.Select filter
@@ -2912,8 +2895,7 @@ namespace EldaTo
             rim = rim.Replace("'", "''");
 
             object[] pryk = { idcart, rim };
-            DataRow drf = null;
-            drf = tc_files.Rows.Find(pryk);
+            DataRow drf = tc_files.Rows.Find(pryk);
             if (drf == null)
             {
                 // A new row carries only the date of the side that reported it and is marked for
@@ -3236,8 +3218,7 @@ namespace EldaTo
         public int TrovaFile(string fn)
         {
             object[] pkv = { id_cart, fn };
-            DataRow drf = null;
-            drf = tc_files.Rows.Find(pkv);
+            DataRow drf = tc_files.Rows.Find(pkv);
 
             if (drf != null)
             {
