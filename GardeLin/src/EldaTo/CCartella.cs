@@ -1787,9 +1787,8 @@ namespace EldaTo
                         // Files whose AKF_NUMTENTATIVI is above 10 are not queued for removal.
                         if (nt <= 10)
                         {
-                            string p = filet;
-                            copz.WriteLog(0, "EliminatiLoc2", String.Format("File {0} - [{1}]", Convert.ToInt32(tc_files.Rows[i]["AKF_ID"]), p));
-                            AggiungiTrasferimento2(id_cart, "r", "F", Convert.ToInt32(tc_files.Rows[i]["AKF_ID"]), p, 13, "CSSN02",tc_trasf);
+                            copz.WriteLog(0, "EliminatiLoc2", String.Format("File {0} - [{1}]", Convert.ToInt32(tc_files.Rows[i]["AKF_ID"]), filet));
+                            AggiungiTrasferimento2(id_cart, "r", "F", Convert.ToInt32(tc_files.Rows[i]["AKF_ID"]), filet, 13, "CSSN02",tc_trasf);
                         }
                     }
 
@@ -1944,9 +1943,8 @@ namespace EldaTo
                         catch { }
                         if (nt <= 10)
                         {
-                            string p = cloud_path;
-                            copz.WriteLog(0, "EliminatiLoc2-2", String.Format("File {0} - [{1}]", Convert.ToInt32(tc_files.Rows[i]["AKF_ID"]), p));
-                            AggiungiTrasferimento2(id_cart, "r", "F", Convert.ToInt32(tc_files.Rows[i]["AKF_ID"]), p, 13, "CSSN04",tc_trasf);
+                            copz.WriteLog(0, "EliminatiLoc2-2", String.Format("File {0} - [{1}]", Convert.ToInt32(tc_files.Rows[i]["AKF_ID"]), cloud_path));
+                            AggiungiTrasferimento2(id_cart, "r", "F", Convert.ToInt32(tc_files.Rows[i]["AKF_ID"]), cloud_path, 13, "CSSN04",tc_trasf);
                         }
                     }
 
