@@ -2047,7 +2047,6 @@ namespace EldaTo
         {
             try
             {
-                FileInfo fi = new FileInfo(filePath);
                 if (imposta)
                 {
                     System.IO.File.SetAttributes(filePath, FileAttributes.Offline);
