@@ -2220,14 +2220,14 @@ namespace EldaTo
                                 }
                                 catch { }
                             }
-                            TimeSpan t0;
-                            DateTime t1 = DateTime.Now;
+                            TimeSpan t1;
+                            DateTime t0 = DateTime.Now;
                             bool rs = g_serv.DownloadFile(g_remdir + "/" + gfil.Replace('\\', '/').Replace("#", "%23"), g_locdir + "\\" + gfil, dcl);
-                            t0 = DateTime.Now - t1;
+                            t1 = DateTime.Now - t0;
                             if (rs)
                             {
                                 FileInfo fi = new FileInfo(g_locdir + "\\" + gfil);
-                                string sp = TempoTrasferimento(fi.Length, t0);
+                                string sp = TempoTrasferimento(fi.Length, t1);
 
                                 /*
                                  * verifica congruenza tra dimensione trasferita e dimensione file in cloud
