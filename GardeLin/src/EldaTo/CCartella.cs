@@ -1565,8 +1565,7 @@ namespace EldaTo
                     return;
                 }
             }
-            string g_rem = g_remdir;
-            g_rem = g_rem.Replace("/", "\\");
+            string g_rem = g_remdir.Replace("/", "\\");
             string g_loc = g_locdir;
             // Cloud paths are made relative to the cloud root by length. For example, with
             // g_remdir "\\Docs" (5 characters) and cartella "/Docs/sub/", rem_cart becomes "sub",
@@ -1806,8 +1805,7 @@ namespace EldaTo
         private void EliminatiLoc(string cartella, string[] fl, bool onlyfolders)
         {
             if (g_volta == 0) return;
-            string g_rem = g_remdir;
-            g_rem = g_rem.Replace("/", "\\");
+            string g_rem = g_remdir.Replace("/", "\\");
             string g_loc = g_locdir;
             // Local paths are made relative by length. For example, with g_locdir "C:\\S" and
             // cartella "C:\\S\\a\\b", loc_cart is "a\\b", and the row "a\\b\\c.txt" is looked for
