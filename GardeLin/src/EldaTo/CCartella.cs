@@ -994,7 +994,7 @@ namespace EldaTo
                             AggiornaFiledaJson(json);
                             t1 = DateTime.Now - d1;
                         }
-                        catch (Exception e)
+                        catch (Exception)
                         {
                             // se ci sono problemi passo a metodo webdav
                             g_serv.fl_api = false;
@@ -1426,7 +1426,7 @@ namespace EldaTo
             {
                 files = Directory.GetFiles(cartella);
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return;
             }
@@ -1860,7 +1860,7 @@ namespace EldaTo
                         dtdb = Convert.ToDateTime(tc_files.Rows[i]["AKF_DB_DATAUM"]);
                     }
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                 }
                 if (dtdb == DateTime.MinValue)
@@ -2759,7 +2759,7 @@ namespace EldaTo
                             drr2[i].Delete();
                         }
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
                     }
                 }
@@ -2911,7 +2911,7 @@ namespace EldaTo
                 {
                     dr["AKF_DIMD"] = dim;
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     // è avvenuta sfortuna
                     dr["AKF_DIMD"] = 1400000000;
@@ -2979,7 +2979,7 @@ namespace EldaTo
                     {
                         drf["AKF_DIMD"] = dim;
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
                         // è avvenuta sfortuna
                         drf["AKF_DIMD"] = 1400000000;
