@@ -1430,15 +1430,14 @@ namespace GardeLin
             f.cchInfoTip = 0u;
             f.iIconIndex = NumICO;
             f.dwFlags = 16u;
-            int FCS_FORCEWRITE = 1;
-            uint FCS_WRITEHIDDEN = 2u;
-            // Force-write together with write-hidden lets the shell replace desktop.ini and keep
-            // it hidden.
-            uint flags = (uint)FCS_FORCEWRITE | FCS_WRITEHIDDEN;
-            string fo = folder;
+            uint FCS_READ = 1u;
+            uint FCS_FORCEWRITE = 2u;
+            // Read together with force-write is the shell's FCS_WRITE: the settings are written
+            // into a fresh desktop.ini.
+            uint flags = FCS_READ | FCS_FORCEWRITE;
             try
             {
-                SHGetSetFolderCustomSettings(ref f, fo, flags);
+                SHGetSetFolderCustomSettings(ref f, folder, flags);
             }
             catch (Exception ex)
             {

@@ -963,11 +963,10 @@ namespace GardeLin
             fcsNewIcon.pszInfoTip = folder;
             fcsNewIcon.cchInfoTip = 0;
             fcsNewIcon.iIconIndex = iconindex;
-            uint fmask1 = 0x00000001; //Change Icon
-            uint fmask2 = 0x00000002; //Change InfoTip
-            uint fmask = fmask1 | fmask2;
-            string pathToFolder = folder;
-            SHGetSetFolderCustomSettings(ref fcsNewIcon, pathToFolder, (uint)fmask);
+            uint FCS_READ = 0x00000001;
+            uint FCS_FORCEWRITE = 0x00000002;
+            uint flags = FCS_READ | FCS_FORCEWRITE;
+            SHGetSetFolderCustomSettings(ref fcsNewIcon, folder, flags);
         }
         /// <summary>
         /// Prepares a folder for a custom icon. Returns true only when the shell should be asked to
