@@ -649,9 +649,9 @@ namespace GardeLin
                     try
                     {
                         DataRow[] rr = t_files.Select("AKF_C_ID=" + idcart.ToString() + " AND SUBSTRING(AKF_FILE,1," + f.Length.ToString() + ")='" + f + "'");
-                        for (int im1 = rr.Length - 1; im1 >= 0; im1 += -1)
+                        for (int j = rr.Length - 1; j >= 0; j--)
                         {
-                            rr[im1].Delete();
+                            rr[j].Delete();
                         }
                     }
                     catch (Exception ex)
@@ -675,9 +675,9 @@ namespace GardeLin
                     if (tipo == "C")
                     {
                         DataRow[] rr = t_files.Select("AKF_C_ID=" + idcart.ToString() + " AND SUBSTRING(AKF_FILE,1," + f.Length.ToString() + ")='" + f + "'");
-                        for (int im1 = rr.Length - 1; im1 >= 0; im1 += -1)
+                        for (int j = rr.Length - 1; j >= 0; j--)
                         {
-                            rr[im1].Delete();
+                            rr[j].Delete();
                         }
 
                         return;
@@ -960,9 +960,9 @@ namespace GardeLin
             // Requests from source 9 are dropped if the path is in t_ficl.
             if (t_ficl.Rows.Count > 0 && idpunto == 9)
             {
-                for (int im1 = 0; im1 < t_ficl.Rows.Count; im1++)
+                for (int j = 0; j < t_ficl.Rows.Count; j++)
                 {
-                    if (t_ficl.Rows[im1].RowState != DataRowState.Deleted && t_ficl.Rows[im1][0].ToString() == f)
+                    if (t_ficl.Rows[j].RowState != DataRowState.Deleted && t_ficl.Rows[j][0].ToString() == f)
                     {
                         return;
                     }
@@ -1473,12 +1473,12 @@ namespace GardeLin
             {
                 var lns = File.ReadAllText(si).Split(new[] { '\n', '\r' });
                 int Num = -1;
-                for (int sizeInBytes = 0; sizeInBytes < lns.Length; sizeInBytes++)
+                for (int i = 0; i < lns.Length; i++)
                 {
-                    if (lns[sizeInBytes].StartsWith("IconResource="))
+                    if (lns[i].StartsWith("IconResource="))
                     {
-                        Num = lns[sizeInBytes].LastIndexOf(',');
-                        Num = Convert.ToInt32(lns[sizeInBytes].Substring(Num + 1));
+                        Num = lns[i].LastIndexOf(',');
+                        Num = Convert.ToInt32(lns[i].Substring(Num + 1));
                         break;
                     }
                 }
@@ -1635,7 +1635,7 @@ namespace GardeLin
             FileInfo f = new FileInfo(nf);
             if (f.Length > 1000000L)
             {
-                for (int i = 3; i > 0; i += -1)
+                for (int i = 3; i > 0; i--)
                 {
                     string fn = Path.GetFileNameWithoutExtension(nf) + "." + i.ToString();
                     string fo = Path.GetFileNameWithoutExtension(nf) + "." + (i - 1).ToString();
@@ -1687,7 +1687,7 @@ namespace GardeLin
 
             if (sogl == true)
             {
-                for (int i = 3; i > 0; i += -1)
+                for (int i = 3; i > 0; i--)
                 {
                     fn = Path.GetFileNameWithoutExtension(nf) + "_" + i.ToString() + ".db3";
                     string fo = Path.GetFileNameWithoutExtension(nf) + "_" + (i - 1).ToString() + ".db3";
