@@ -460,10 +460,10 @@ namespace GardeLin
                 sql = sql + " AND AKL_GRAVITA>=" + livello.ToString();
             }
 
-            SQLiteCommand vd_com2 = new SQLiteCommand(sql, sq);
+            SQLiteCommand vd_com = new SQLiteCommand(sql, sq);
             try
             {
-                i = vd_com2.ExecuteNonQuery();
+                i = vd_com.ExecuteNonQuery();
             }
             catch (Exception ex)
             {
@@ -480,8 +480,8 @@ namespace GardeLin
             sql = "SELECT * FROM AKL_LOG WHERE AKL_VIS='X' ";
             SQLiteDataAdapter vd_adap = new SQLiteDataAdapter(sql, sq);
             vd_adap.Fill(t_logdv);
-            vd_com2 = new SQLiteCommand("UPDATE AKL_LOG SET AKL_VIS='S' WHERE AKL_VIS='X'", sq);
-            (vd_com2).ExecuteNonQuery();
+            vd_com = new SQLiteCommand("UPDATE AKL_LOG SET AKL_VIS='S' WHERE AKL_VIS='X'", sq);
+            vd_com.ExecuteNonQuery();
         }
 
         /// <summary>
