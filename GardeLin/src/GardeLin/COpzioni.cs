@@ -124,7 +124,7 @@ namespace GardeLin
             {
                 a_par.Fill(t_par);
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
                 // If the parameter table cannot be read, the database is recreated and read again.
                 // A second failure here is not caught.
@@ -144,7 +144,7 @@ namespace GardeLin
             {
                 c.ExecuteNonQuery();
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
             }
 
@@ -345,9 +345,9 @@ namespace GardeLin
             {
                 a_tr.Fill(t_trasf);
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                if (ex3.HResult == -2147481665)
+                if (ex.HResult == -2147481665)
                 {
                     CreaDB(4);
                 }
@@ -370,9 +370,9 @@ namespace GardeLin
             {
                 a_fil.Fill(t_files);
             }
-            catch (Exception ex4)
+            catch (Exception ex)
             {
-                if (ex4.HResult == -2147481665)
+                if (ex.HResult == -2147481665)
                 {
                     CreaDB(5);
                 }
