@@ -1408,9 +1408,7 @@ namespace GardeLin
                 return;
             }
 
-            NumICO = 0;
-            LPSHFOLDERCUSTOMSETTINGS f;
-            f = default(LPSHFOLDERCUSTOMSETTINGS);
+            LPSHFOLDERCUSTOMSETTINGS f = default(LPSHFOLDERCUSTOMSETTINGS);
             f.dwSize = (uint)Marshal.SizeOf(f);
             f.dwMask = 20u;
             if (tipo == 0)
@@ -1428,7 +1426,7 @@ namespace GardeLin
 
             f.pszInfoTip = folder;
             f.cchInfoTip = 0u;
-            f.iIconIndex = NumICO;
+            f.iIconIndex = 0;
             f.dwFlags = 16u;
             uint FCS_READ = 1u;
             uint FCS_FORCEWRITE = 2u;
