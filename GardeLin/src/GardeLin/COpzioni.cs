@@ -135,11 +135,10 @@ namespace GardeLin
             // The primary key lets the parameter rows be found by AK_ID. It must be set after
             // Fill, because before that the column does not exist.
             t_par.PrimaryKey = new DataColumn[] { t_par.Columns["AK_ID"] };
-            string p = "DELETE FROM AKL_LOG WHERE AKL_TSTAMP<'";
             // Log rows older than seven days are removed. The date is written as yyyy-MM-dd so
             // that the string comparison orders correctly. For example, running on the 10th
             // removes every row stamped before the 3rd at midnight.
-            SQLiteCommand c = new SQLiteCommand(p + DateTime.Now.Date.AddDays(-7d).ToString("yyyy-MM-dd") + "'", sq);
+            SQLiteCommand c = new SQLiteCommand("DELETE FROM AKL_LOG WHERE AKL_TSTAMP<'" + DateTime.Now.Date.AddDays(-7d).ToString("yyyy-MM-dd") + "'", sq);
             try
             {
                 c.ExecuteNonQuery();
