@@ -168,7 +168,6 @@ namespace GardeLin
             }
             catch (Exception e)
             {
-                string s = e.HResult.ToString();
                 // Only this one HResult value triggers rebuilding AKC_CARTELLE. Any other error
                 // leaves t_cartelle empty and continues.
                 if (e.HResult == -2147481665)
@@ -232,7 +231,6 @@ namespace GardeLin
             }
             catch (Exception e)
             {
-                string s = e.HResult.ToString();
                 if (e.HResult == -2147481665)
                 {
                     CreaDB(3);
@@ -257,7 +255,6 @@ namespace GardeLin
             }
             catch (Exception e)
             {
-                string s = e.HResult.ToString();
                 if (e.HResult == -2147481665)
                 {
                     CreaDB(4);
@@ -282,7 +279,6 @@ namespace GardeLin
             }
             catch (Exception e)
             {
-                string s = e.HResult.ToString();
                 if (e.HResult == -2147481665)
                 {
                     CreaDB(5);
@@ -347,7 +343,7 @@ namespace GardeLin
                 cmd = new SQLiteCommand("INSERT INTO AK_PARAMETRI (AK_ID,AK_VALORE,AK_NOTE) VALUES (" + id.ToString() + ",@valore,@note)", sq);
                 cmd.Parameters.AddWithValue("@valore", valore);
                 cmd.Parameters.AddWithValue("@note", note);
-                ok = cmd.ExecuteNonQuery();
+                cmd.ExecuteNonQuery();
 
             }
         }
@@ -459,7 +455,6 @@ namespace GardeLin
             // prima scelgo da che posizione nel file devo togliere_ la sottocartella ora ho tutto il path completo da togliere
             int riga = LeggiRigaCartella(idcart);
             string sottocl = t_cartelle.Rows[riga]["AKC_CLOC"].ToString();
-            string sottoc = t_cartelle.Rows[riga]["AKC_CCLOUD"].ToString();
 
             string fname = "";
             fname = file.Substring(sottocl.Length);
@@ -557,7 +552,6 @@ namespace GardeLin
             // prima scelgo da che posizione nel file devo togliere_ la sottocartella ora ho tutto il path completo da togliere
             int riga = LeggiRigaCartella(idcart);
             string sottocl = t_cartelle.Rows[riga]["AKC_CLOC"].ToString();
-            string sottoc = t_cartelle.Rows[riga]["AKC_CCLOUD"].ToString();
             string fname = "";
 
             // "L" means a local path, which is made relative to the folder's local root. Any other
@@ -576,7 +570,6 @@ namespace GardeLin
             else
             {
 
-                int a = file.IndexOf(sottoc);
                 fname = file.Substring(g_pref.Length);
                 if (fname.StartsWith("/"))
                     fname = fname.Substring(1);
@@ -617,7 +610,6 @@ namespace GardeLin
             // prima scelgo da che posizione nel file devo togliere_ la sottocartella ora ho tutto il path completo da togliere
             int riga = LeggiRigaCartella(idcart);
             string sottocl = t_cartelle.Rows[riga]["AKC_CLOC"].ToString();
-            string sottoc = t_cartelle.Rows[riga]["AKC_CCLOUD"].ToString();
             string fname = "";
 
             if (loc_cloud == "L")
@@ -633,7 +625,6 @@ namespace GardeLin
             else
             {
 
-                int a = file.IndexOf(sottoc);
                 // Unlike AggiungiFile, the cloud path keeps its full form and only loses a leading
                 // slash.
                 fname = file;
@@ -974,8 +965,6 @@ namespace GardeLin
         /// </summary>
         private bool SetFolderAttributes(string FolderPath, int numico)
         {
-            bool returnValue;
-            DirectoryInfo myDI;
             if (!Directory.Exists(FolderPath))
                 return (false);
 
