@@ -469,7 +469,7 @@ namespace GardeLin
             {
                 string tipo = dr[0]["AKF_TIPO"].ToString();
                 g_last_deleted_file = fname;
-                WriteLog(0, ("EliminaFile"), "AKF_C_ID=" + idcart.ToString() + " AND AKF_FILE='" + fname + "'");
+                WriteLog(0, "EliminaFile", "AKF_C_ID=" + idcart.ToString() + " AND AKF_FILE='" + fname + "'");
                 dr[0].Delete();
                 // For a directory entry, every row whose name begins with the directory name and
                 // a backslash is also marked deleted. The loop runs backwards over the result array.
@@ -511,7 +511,7 @@ namespace GardeLin
                 if (dr.Length > 0)
                 {
                     string tipo = dr[0]["AKF_TIPO"].ToString();
-                    WriteLog(0, ("EliminaFile"), "AKF_C_ID=" + idcart.ToString() + " AND AKF_FILE='" + fname + "'");
+                    WriteLog(0, "EliminaFile", "AKF_C_ID=" + idcart.ToString() + " AND AKF_FILE='" + fname + "'");
                     dr[0].Delete();
 
 
@@ -531,7 +531,7 @@ namespace GardeLin
                 }
                 else
                 {
-                    WriteLog(1, ("EliminaFile"), "Impossibile trovare file: AKF_C_ID=" + idcart.ToString() + " AND AKF_FILE='" + fname + "'");
+                    WriteLog(1, "EliminaFile", "Impossibile trovare file: AKF_C_ID=" + idcart.ToString() + " AND AKF_FILE='" + fname + "'");
 
                 }
             }
@@ -696,7 +696,7 @@ namespace GardeLin
             // and any other operation also resets it.
             if (g_watcher != 0 && ud == "D") // rimando le cancellazioni a fine elaborazione perch poi devo capire se sono rinomina
             {
-                WriteLog(0, ("AggiungiTrasferimento"), "Watcher=" + g_watcher.ToString() + " Trasferimento rimandato! <" + idpunto.ToString() + " - " + ud + ";" + tipo + ";" + file + ">");
+                WriteLog(0, "AggiungiTrasferimento", "Watcher=" + g_watcher.ToString() + " Trasferimento rimandato! <" + idpunto.ToString() + " - " + ud + ";" + tipo + ";" + file + ">");
                 g_watcher++;
                 if (g_watcher > 100)
                     g_watcher = 0;
@@ -799,7 +799,7 @@ namespace GardeLin
             }
             catch (Exception e)
             {
-                WriteLog(1, ("AggiungiTrasferimento"), "AddRow errore: " + e.Message);
+                WriteLog(1, "AggiungiTrasferimento", "AddRow errore: " + e.Message);
             }
             t_trasf.Rows.Clear();
             try
@@ -810,7 +810,7 @@ namespace GardeLin
 
             // Setting g_stato to 1 signals that transfers are waiting.
             g_stato = 1;
-            WriteLog(0, ("AggiungiTrasferimento " + idpunto.ToString()), ud + ";" + tipo + ";" + file2);
+            WriteLog(0, "AggiungiTrasferimento " + idpunto.ToString(), ud + ";" + tipo + ";" + file2);
         }
         public void AggiornaTrasf()
         {
