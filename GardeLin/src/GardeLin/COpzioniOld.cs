@@ -1041,9 +1041,9 @@ namespace GardeLin
                 // The name differs only in case from the file written below. On Windows both refer
                 // to the same file.
                 ControllaDimensione(g_appdata + "gardelin.log");
-                StreamWriter lb2 = new StreamWriter(g_appdata + "Gardelin.log", true);
-                lb2.WriteLine(DateTime.Now.ToString("dd/MM/yy HH:mm:ss") + ";" + gravita.ToString() + ";" + origine + ";" + testo);
-                lb2.Close();
+                StreamWriter sw = new StreamWriter(g_appdata + "Gardelin.log", true);
+                sw.WriteLine(DateTime.Now.ToString("dd/MM/yy HH:mm:ss") + ";" + gravita.ToString() + ";" + origine + ";" + testo);
+                sw.Close();
             }
             catch { }
         }
@@ -1055,9 +1055,9 @@ namespace GardeLin
         {
             try
             {
-                StreamWriter lb2 = new StreamWriter(g_appdata + "Gardelin.log", true);
-                lb2.WriteLine(DateTime.Now.ToString("dd/MM/yy HH:mm:ss") + ";" + idcart.ToString() + ";" + cod + ";" + origine + ";" + testo + ";" + dati);
-                lb2.Close();
+                StreamWriter sw = new StreamWriter(g_appdata + "Gardelin.log", true);
+                sw.WriteLine(DateTime.Now.ToString("dd/MM/yy HH:mm:ss") + ";" + idcart.ToString() + ";" + cod + ";" + origine + ";" + testo + ";" + dati);
+                sw.Close();
             }
             catch { }
         }
