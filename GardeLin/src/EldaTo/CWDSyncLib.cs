@@ -1311,29 +1311,26 @@ namespace EldaTo
         /// <summary>
         /// Checks the given server and credentials with a PROPFIND of the root and reports the
         /// result in a message box. The test builds a client of its own from them, and disposes
-        /// it on success; the instance's client is left as it is.
+        /// it once answered; the instance's client is left as it is.
         /// </summary>
         public bool TestConnection(string server, string user, string psw)
         {
             // Not the instance's client, which may hold another server or other credentials.
-            WebDavClient client = null;
-            if (client == null)
+            WebDavClient client;
+            try
             {
-                try
+                WebDavClientParams clientParams = new WebDavClientParams
                 {
-                    WebDavClientParams clientParams = new WebDavClientParams
-                    {
-                        BaseAddress = new Uri(server),
-                        Credentials = new NetworkCredential(user, psw)
-                    };
+                    BaseAddress = new Uri(server),
+                    Credentials = new NetworkCredential(user, psw)
+                };
 
-                    client = new WebDavClient(clientParams);
-                }
-                catch (Exception ex)
-                {
-                    System.Windows.Forms.MessageBox.Show("Error " + ex.Message);
-                    return false;
-                }
+                client = new WebDavClient(clientParams);
+            }
+            catch (Exception ex)
+            {
+                System.Windows.Forms.MessageBox.Show("Error " + ex.Message);
+                return false;
             }
             PropfindResponse response = null;
             try
@@ -1346,6 +1343,11 @@ namespace EldaTo
                 System.Windows.Forms.MessageBox.Show("Error " + ex.GetBaseException().Message);
                 return false;
             }
+            finally
+            {
+                // The answer is read whole, so the test's client is no longer needed, whatever the result.
+                client.Dispose();
+            }
             if (response.StatusCode == 401)
             {
                 System.Windows.Forms.MessageBox.Show("Not authorized! Wrong user or password");
@@ -1356,7 +1358,6 @@ namespace EldaTo
                 System.Windows.Forms.MessageBox.Show("Generic error! Error " + response.StatusCode.ToString() + " " + response.Description);
                 return false;
             }
-            client.Dispose();
             System.Windows.Forms.MessageBox.Show("Connected succesfully!");
             return true;
         }
