@@ -1736,6 +1736,7 @@ namespace GardeLin
             }
             catch (Exception ex)
             {
+                np_client?.Dispose();
                 np_client = null;
                 try
                 {
